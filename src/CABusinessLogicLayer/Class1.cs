@@ -1,0 +1,9 @@
+namespace CABusinessLogicLayer
+{
+	public class Class1
+	{
+		public Class1()
+		{
+		}
+	}
+}

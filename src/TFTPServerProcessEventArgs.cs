@@ -1,0 +1,19 @@
+using System;
+using System.Net.Sockets;
+using WelnoRel.OAWrapperLayer;
+
+namespace WelnoRel.SAMS.CABusinessLogicLayer
+{
+	public class TFTPServerProcessEventArgs : EventArgs 
+	{
+		private string DisplayString;
+
+		public TFTPServerProcessEventArgs(string EventString)
+		{
+			DisplayString = EventString;
+		}
+
+		public string EventString
+		{ get { return DisplayString; } }
+	}
+}
