@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using WelnoRel.SAMS.UDT;
 using WelnoRel.SAMS.OAWrapperLayer;
 using System.Collections;
-using WeOnlyDo.Client.SSH;
 using System.Data;
 using System.Threading;
 
@@ -2782,12 +2781,12 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
                 if (sTemp1.IndexOf("x") != -1)
                 {
-                    for (int j = 0; i < sTemp1.Length && j < sTemp2.Length; j++)
+                    for (int j = 0; j < sTemp1.Length && j < sTemp2.Length; j++)
                     {
-                        if (sTemp1.Substring(i, 1) == "x")
+                        if (sTemp1.Substring(j, 1) == "x")
                         {
-                            sTemp2.Remove(i, 1);
-                            sTemp2.Insert(i, "x");
+                            sTemp2 = sTemp2.Remove(j, 1);
+                            sTemp2 = sTemp2.Insert(j, "x");
                         }
                     }
                 }

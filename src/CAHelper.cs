@@ -8,32 +8,23 @@
  */
 using System;
 using System.Text;
-using WelnoRel.SecureSockets;
 using System.Net.Sockets;
-using WelnoRel.SAMS.SAMSException;
 using WelnoRel.SAMS.CABusinessLogicLayer;
 using WelnoRel.SAMS.Common;
-using WelnoRel.SAMS.DataObject;
-using WelnoRel.SAMS.DataService;
 using WelnoRel.SAMS.BusinessLogicLayer;
-using System.Data.SqlClient;
 using System.Data;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
 using Microsoft.Win32;
 
-using Microsoft.Practices.EnterpriseLibrary.Data;
-using Microsoft.Practices.EnterpriseLibrary.Data.Sql;
 using WeOnlyDo.Client;
-using WeOnlyDo.SSHConstants;
-using WeOnlyDo.SSHStructs;
 
 namespace WelnoRel.SAMS.CABusinessLogicLayer
 {
     internal class Reader
     {
-        public SSH _conn;
+        public WeOnlyDo.Client.SSH _conn;
         public bool _ready;
         /// <summary>
         /// Set false while a chunk is being processed and true once Text holds it, so code polling
@@ -64,16 +55,16 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
         {
             dataReceived = false;
             _ready = false;
-            _conn = new SSH();
+            _conn = new WeOnlyDo.Client.SSH();
             _conn.LicenseKey = "YOUR-LICENSE-KEY";
-            _conn.ConnectedEvent += new SSH.ConnectedDelegate(Ssh_ConnectedEvent);
-            _conn.DisconnectedEvent += new SSH.DisconnectedDelegate(Ssh_DisconnectedEvent);
-            _conn.DataReceivedEvent += new SSH.DataReceivedDelegate(Ssh_DataReceivedEvent);
-            _conn.StateChangedEvent += new SSH.StateChangedDelegate(Ssh_StateChangedEvent);
+            _conn.ConnectedEvent += new WeOnlyDo.Client.SSH.ConnectedDelegate(Ssh_ConnectedEvent);
+            _conn.DisconnectedEvent += new WeOnlyDo.Client.SSH.DisconnectedDelegate(Ssh_DisconnectedEvent);
+            _conn.DataReceivedEvent += new WeOnlyDo.Client.SSH.DataReceivedDelegate(Ssh_DataReceivedEvent);
+            _conn.StateChangedEvent += new WeOnlyDo.Client.SSH.StateChangedDelegate(Ssh_StateChangedEvent);
         }
 
-        delegate void ConnectedCallback(System.Object Sender, SSH.ConnectedArgs args);
-        private void Ssh_ConnectedEvent(System.Object Sender, SSH.ConnectedArgs args)
+        delegate void ConnectedCallback(System.Object Sender, WeOnlyDo.Client.SSH.ConnectedArgs args);
+        private void Ssh_ConnectedEvent(System.Object Sender, WeOnlyDo.Client.SSH.ConnectedArgs args)
         {
             if (args.Error == null)
             {
@@ -85,7 +76,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
         {
         }
 
-        private void Ssh_DataReceivedEvent(System.Object Sender, SSH.DataReceivedArgs Args)
+        private void Ssh_DataReceivedEvent(System.Object Sender, WeOnlyDo.Client.SSH.DataReceivedArgs Args)
         {
             dataReceived = false;
             byte[] recievedddata = _conn.ReceiveData();
@@ -132,7 +123,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
         /// and sets closed, while Connecting and Disconnecting clear ready but leave closed as it
         /// was.
         /// </summary>
-        private void Ssh_StateChangedEvent(System.Object Sender, SSH.StateChangedArgs Args)
+        private void Ssh_StateChangedEvent(System.Object Sender, WeOnlyDo.Client.SSH.StateChangedArgs Args)
         {
             if (Args.NewState.ToString() == "Disconnected")
             {

@@ -83,11 +83,11 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     msUPTime = Match1.Value.ToString().Substring(10, Match1.Value.Length - 10);
                 }
 
-                rx = new Regex(@"System image file is [^\,]+");
+                rx = new Regex(@"System image file is [^\,\r\n]+");
                 Match1 = rx.Match(ShVersion);
                 if (Match1.Success)
                 {
-                    // The match ends before the first comma after the prefix, and removing the
+                    // The match ends before the first comma or line end after the prefix, and removing the
                     // 21-character prefix "System image file is " leaves the file name with any
                     // quotes it had.
                     msSystemImageFileName = Match1.Value.ToString().Substring(21, Match1.Value.Length - 21);
@@ -300,9 +300,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                             Match1 = rx.Match(strIOS);
                             if (Match1.Success)
                             {
-                                // Drops the 9 characters of ", Version" and keeps the text up to
-                                // the next comma.
-                                msIOSVersion = Match1.Value.ToString().Substring(9);
+                                // Drops the 10 characters of ", Version " and keeps the text up
+                                // to the next comma.
+                                msIOSVersion = Match1.Value.ToString().Substring(10);
                             }
                             else
                             {

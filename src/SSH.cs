@@ -4,11 +4,8 @@ using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 using WelnoRel.SAMS.OAWrapperLayer;
-using WelnoRel.SAMS.CAWrapperLayer;
 using System.Threading;
 using WelnoRel.SAMS.UDT;
-using WelnoRel.SAMS.Tools;
-using WelnoRel.SAMS.SSLib;
 using WelnoRel.SAMS.Common;
 using System.Data.Common;
 
@@ -84,6 +81,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
         public SSHVersion selectedSSHVer = SSHVersion.SSH1;
         private int count = 0;
         bool mbAuthenticatedSuccessFully = false;
+        bool mbTimerStopped = false;
         string msRecieveData = null;
         private static SSLib.SSHC.SSHConnection _conn;
         private System.Diagnostics.StackTrace st;
@@ -99,6 +97,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 manual = new ManualResetEvent(false);
                 reader._conn.Login = this.msTelnetUserName;
                 reader._conn.Password = msTelnetPasswd;
+                reader._conn.Port = port;
                 reader._conn.Protocol = WeOnlyDo.Client.SSH.SupportedProtocols.SSHAuto;
                 if (this.CAlgorithm == "TripleDES")
                 {
@@ -481,7 +480,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
         private void CheckTimerThread()
         {
-            while (true)
+            while (!mbTimerStopped)
             {
                 System.Threading.Thread.Sleep(5000);
 
@@ -803,17 +802,18 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     System.Threading.Thread.Sleep(1000);
                     this.manual = new ManualResetEvent(false);
                     Thread expTimerThread = new Thread(new ThreadStart(CheckTimerThread));
+                    mbTimerStopped = false;
                     expTimerThread.Start();
                     cmd += "\n";
                     reader._conn.Send(cmd);
                     if (this.manual.WaitOne(20000, false))
                     {
-                        expTimerThread.Abort();
+                        mbTimerStopped = true;
                         udtResult.RetVal = 101;
                         udtResult.Message = GetValidString(reader.ssReceivedData);
                         return udtResult;
                     }
-                    expTimerThread.Abort();
+                    mbTimerStopped = true;
                     udtResult = new UDTResult();
                     udtResult.RetVal = 2100;
                     udtResult.Source="FileName: "+ sf.GetFileName()+"\r\nMethod: "+ sf.GetMethod().Name + " \r\nLine#: " +    sf.GetFileLineNumber();

@@ -291,7 +291,6 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             {
                 if (mySocket != null)
                 {
-                    mySocket.Shutdown(SocketShutdown.Both);
                     mySocket.Close();
                 }
             }
@@ -340,7 +339,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             {
                 Loop = false;
 
-                if (exc.ErrorCode == 10048)
+                if (exc.SocketErrorCode == SocketError.AddressAlreadyInUse)
                     m1message.Invoke("Unable to start listening on " + myEndpoint.Address.ToString() + " port " + myEndpoint.Port.ToString() + ". There maybe another service listening on that port.");
                 else
                 {

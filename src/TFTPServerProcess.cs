@@ -11,19 +11,6 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 {
 	#region TFTP server delegate & eventargs classes
 	public delegate void TFTPServerProcessEventHandler(object sender, TFTPServerProcessEventArgs e);
-
-	public class TFTPServerProcessEventArgs : EventArgs
-	{
-		private string msg;
-		public TFTPServerProcessEventArgs(string message)
-		{
-			this.msg = message;
-		}
-		public string Message
-		{
-			get{return this.msg;}
-		}
-	}
 	#endregion
 
 	/// <summary>
@@ -144,7 +131,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             {
                 if(this.mySocket != null)
                 {
-                    this.mySocket.Shutdown(SocketShutdown.Receive);
+                    this.mySocket.Close();
                 }
 
             }catch(ObjectDisposedException nodee)
@@ -246,7 +233,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 			}catch(SocketException se)
 			{
 				Loop = false;
-				if(se.ErrorCode == 10048)
+				if(se.SocketErrorCode == SocketError.AddressAlreadyInUse)
 				{
 					AddMsg("Unable to start listening on " + myEndpoint.Address.ToString()
 						+ " port " + myEndpoint.Port.ToString() +
@@ -350,7 +337,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				}catch(Exception nodee)
 				{
 					if(nodee.GetType().FullName == "System.Net.Sockets.SocketException" &&
-						((SocketException)nodee).ErrorCode != 10004)//not blocked
+						((SocketException)nodee).SocketErrorCode != SocketError.Interrupted)//not blocked
 					{
 						if(Loop)
 						{
@@ -1283,7 +1270,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 			
 			if(fInfo.Exists)
 			{
-				int idx = Filename.LastIndexOf('\\');
+				int idx = Filename.LastIndexOf(Path.DirectorySeparatorChar);
 				
 				if(idx >= 0)
 				{

@@ -1,6 +1,5 @@
 using System;
 using System.Net.Sockets;
-using WelnoRel.OAWrapperLayer;
 
 namespace WelnoRel.SAMS.CABusinessLogicLayer
 {
@@ -14,6 +13,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 		}
 
 		public string EventString
+		{ get { return DisplayString; } }
+
+		public string Message
 		{ get { return DisplayString; } }
 	}
 }

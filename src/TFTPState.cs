@@ -101,7 +101,6 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
 			this.ClientMode = vClientMode;
 
-			if(vClientMode && vOpcode==2) this.BlockIDByte2 = 1;
 			if(this.ClientMode) this.BlockSize=vBlockSize;
 
 			// create event class for external apps to track the conversation
@@ -224,8 +223,8 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 		private string GetFilePath()
 		{
 			string basePath = System.IO.Path.GetFullPath(this.Path);
-			string fullPath = System.IO.Path.GetFullPath(this.Path + "\\" + this.RecvFilename);
-			string prefix = basePath.EndsWith("\\") ? basePath : basePath + "\\";
+			string fullPath = System.IO.Path.GetFullPath(this.Path + System.IO.Path.DirectorySeparatorChar + this.RecvFilename);
+			string prefix = basePath.EndsWith(System.IO.Path.DirectorySeparatorChar) ? basePath : basePath + System.IO.Path.DirectorySeparatorChar;
 			if(!fullPath.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
 				throw new UnauthorizedAccessException("Access to the path '" + this.RecvFilename + "' is denied.");
 			return fullPath;

@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Data;
-using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Data.Common;
 using WelnoRel.SAMS.UDT;
 using WelnoRel.SAMS.BusinessLogicLayer;
@@ -121,7 +120,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
                     this.s.Disconnect(false);
                     return false;
                 }
-                th.Abort();
+                this.manual.Set();
                 return true;
             }
             catch(Exception ex)
@@ -196,11 +195,11 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
                 SSHConnectionInfo info = _conn.ConnectionInfo;
                 if(this.manual.WaitOne(5000,false))
                 {
-                    th.Abort();
+                    this.manual.Set();
                     return true;
                 }
                         
-                th.Abort();
+                this.manual.Set();
                 return false;
             }
             catch(Exception ex)
@@ -494,7 +493,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
         /// </summary>
         private void CheckTimerThread()
         {
-            while(true)
+            while(!this.manual.WaitOne(0))
             {
                 System.Threading.Thread.Sleep(1000);
                 if(reader.Text.Trim().EndsWith(">"))
@@ -610,13 +609,13 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
 
                     if(manual.WaitOne(10000,false))
                     {
-                        th.Abort();                        
+                        this.manual.Set();                        
                         res.RetVal=101;
                         res.Message=GetValidString(this.reader.Text);
                     }
                     else
                     {
-                        th.Abort();                                        
+                        this.manual.Set();                                        
                         res = new UDTResult();
                         res.RetVal =2100;
                         res.Source="FileName: " + sf.GetFileName() + "\r\nMethod: " + sf.GetMethod().Name + " \r\nLine#: " +sf.GetFileLineNumber();

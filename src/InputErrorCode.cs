@@ -1,0 +1,7 @@
+namespace WelnoRel.SAMS.BusinessLogicLayer
+{
+    public enum InputErrorCode
+    {
+        INVALID_IDFILE
+    }
+}
