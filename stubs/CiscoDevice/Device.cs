@@ -163,7 +163,7 @@ namespace CiscoDevice
         public void StartSsh(int iPort)
         {
             moSshServer = new SshServer(new SshSessionConfiguration(), new TraceSource("CiscoDevice"));
-            moSshServer.Credentials = new SshServerCredentials(SshAlgorithms.PublicKey.RsaWithSha256.GenerateKeyPair());
+            moSshServer.Credentials = new SshServerCredentials(SshAlgorithms.PublicKey.ECDsaSha2Nistp256.GenerateKeyPair());
             moSshServer.SessionAuthenticating += OnSshAuthenticating;
             moSshServer.SessionOpened += (sender, oSession) =>
             {

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 using CiscoDevice;
-using Microsoft.DevTunnels.Ssh.Algorithms;
 using WelnoRel.SAMS.Common;
 using Xunit;
 
@@ -27,13 +26,13 @@ namespace CABusinessLogicLayer.Tests
 
         public DeviceFixture()
         {
-            IdentityFile = Path.Combine(msFolder, "id_rsa");
-            using (RSA oKey = RSA.Create(2048))
+            IdentityFile = Path.Combine(msFolder, "id_ecdsa");
+            using (System.Security.Cryptography.ECDsa oKey = System.Security.Cryptography.ECDsa.Create(ECCurve.NamedCurves.nistP256))
             {
-                File.WriteAllText(IdentityFile, oKey.ExportRSAPrivateKeyPem());
-                Rsa.KeyPair oPublic = new Rsa.KeyPair(2048);
+                File.WriteAllText(IdentityFile, oKey.ExportECPrivateKeyPem());
+                Microsoft.DevTunnels.Ssh.Algorithms.ECDsa.KeyPair oPublic = new Microsoft.DevTunnels.Ssh.Algorithms.ECDsa.KeyPair("ecdsa-sha2-nistp256");
                 oPublic.ImportParameters(oKey.ExportParameters(false));
-                File.WriteAllText(Path.Combine(msFolder, "authorized_keys"), "ssh-rsa " + oPublic.GetPublicKeyBytes("ssh-rsa").ToBase64() + " tester\n");
+                File.WriteAllText(Path.Combine(msFolder, "authorized_keys"), "ecdsa-sha2-nistp256 " + oPublic.GetPublicKeyBytes("ecdsa-sha2-nistp256").ToBase64() + " tester\n");
             }
             Router = new Device { Hostname = "Router", User = User, Password = Password, EnablePassword = Enable, DataFolder = "ios", AuthorizedKeysFile = Path.Combine(msFolder, "authorized_keys") };
             Firewall = new Device { Hostname = "ciscoasa", User = "", Password = Password, EnablePassword = Enable, DataFolder = "asa" };

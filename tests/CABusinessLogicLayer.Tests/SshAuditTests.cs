@@ -1,0 +1,62 @@
+using System.Data;
+using System.Linq;
+using System.Threading;
+using WelnoRel.SAMS.CABusinessLogicLayer;
+using WelnoRel.SAMS.UDT;
+using Xunit;
+
+namespace CABusinessLogicLayer.Tests
+{
+    [Collection("Device")]
+    public class SshAuditTests
+    {
+        private readonly DeviceFixture moDevices;
+
+        public SshAuditTests(DeviceFixture oDevices)
+        {
+            moDevices = oDevices;
+        }
+
+        [Fact]
+        public void AuditOverSshReadsTheDeviceAndChecksItsConfig()
+        {
+            int iBefore = moDevices.Router.OpenSessions;
+            AuditN oAudit = new AuditN();
+            UDTResult oResult = oAudit.Initialization(moDevices.Info(moDevices.RouterSsh, true, DeviceFixture.User, DeviceFixture.Password));
+
+            Assert.Equal(2000, oResult.RetVal);
+            Assert.Equal(new[] { "show config", "show running" }, oResult.DataTable.Rows.Cast<DataRow>().Select(r => (string)r["ScriptName"]));
+            Assert.Contains("Using 1062 out of 29688 bytes", (string)oResult.DataTable.Rows[0]["ScriptValue"]);
+            Assert.Contains("Current configuration : 1062 bytes", (string)oResult.DataTable.Rows[1]["ScriptValue"]);
+            VulnerInfor oFound = oAudit.AuditCisco("show running-config:::=:ip http server", "all");
+            VulnerInfor oMissing = oAudit.AuditCisco("show running-config:::=:ip ssh version 2", "all");
+            Assert.True(oFound.pbIsVulnExist);
+            Assert.False(oMissing.pbIsVulnExist);
+            Assert.Equal("12.3(4)T4", oFound.VIRouterInfo.psIOSVersion);
+            Assert.Equal(iBefore + 1, moDevices.Router.OpenSessions);
+
+            oAudit.finish();
+            Assert.True(SpinWait.SpinUntil(() => moDevices.Router.OpenSessions == iBefore, 5000));
+        }
+
+        [Fact]
+        public void UtilityInitializationOverSshGivesTheShowConfigRow()
+        {
+            AuditN oAudit = new AuditN();
+            UDTResult oResult = oAudit.Initialization(moDevices.Info(moDevices.FirewallSsh, true, "pix", DeviceFixture.Password), true);
+            oAudit.finish();
+
+            Assert.Equal(2000, oResult.RetVal);
+            Assert.Equal("show config", oResult.DataTable.Rows[0]["ScriptName"]);
+            Assert.Contains("access-group outside_access_in in interface outside", (string)oResult.DataTable.Rows[0]["ScriptValue"]);
+        }
+
+        [Fact]
+        public void WrongSshPasswordDoesNotAuthenticate()
+        {
+            UDTResult oResult = new AuditN().Initialization(moDevices.Info(moDevices.RouterSsh, true, DeviceFixture.User, "wrong"));
+
+            Assert.NotEqual(2000, oResult.RetVal);
+        }
+    }
+}
