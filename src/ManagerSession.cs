@@ -35,7 +35,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
         /// </summary>
         public Universal VarBind(uint[] oid)
         {
-            return new Universal(Universal.SEQUENCE, new Universal(oid), new Universal(Universal.NULL, new byte[0]));
+            return new Universal(Universal.SEQUENCE, new Universal[] { new Universal(oid), new Universal(Universal.NULL, new byte[0]) });
         }
 
         /// <summary>
@@ -75,14 +75,8 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             Universal[] oBinds = new Universal[bindings.Length];
             for (int i = 0; i < bindings.Length; i++)
                 oBinds[i] = VarBind((uint[])bindings[i][0].Value);
-            Universal oMessage = new Universal(Universal.SEQUENCE,
-                new Universal(SNMPV2C),
-                new Universal(msCommunity),
-                new Universal(bPduType,
-                    new Universal(iRequestID),
-                    new Universal(0),
-                    new Universal(0),
-                    new Universal(Universal.SEQUENCE, oBinds)));
+            Universal oPdu = new Universal(bPduType, new Universal[] { new Universal(iRequestID), new Universal(0L), new Universal(0L), new Universal(Universal.SEQUENCE, oBinds) });
+            Universal oMessage = new Universal(Universal.SEQUENCE, new Universal[] { new Universal((long)SNMPV2C), new Universal(msCommunity), oPdu });
 
             using (UdpClient oClient = new UdpClient(msAgentHost, miAgentPort))
             {
@@ -103,23 +97,23 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     }
                     int index = 0;
                     Universal oReply = Universal.Decode(bReply, ref index);
-                    Universal oPdu = oReply[2];
-                    if (oPdu.mbType != RESPONSE || Convert.ToInt32(oPdu[0].Value) != iRequestID)
+                    Universal oResponse = oReply[2];
+                    if (oResponse.mbType != RESPONSE || Convert.ToInt32(oResponse[0].Value) != iRequestID)
                         continue;
-                    long lErrorStatus = (long)oPdu[1].Value;
+                    long lErrorStatus = (long)oResponse[1].Value;
                     if (lErrorStatus != 0)
-                        throw new Exception("SNMP error status " + lErrorStatus + " at index " + oPdu[2].Value);
+                        throw new Exception("SNMP error status " + lErrorStatus + " at index " + oResponse[2].Value);
                     List<Universal> oResult = new List<Universal>();
-                    for (int i = 0; i < oPdu[3].Count; i++)
+                    for (int i = 0; i < oResponse[3].Count; i++)
                     {
-                        byte bValueType = oPdu[3][i][1].mbType;
+                        byte bValueType = oResponse[3][i][1].mbType;
                         if (bValueType == Universal.NOSUCHOBJECT || bValueType == Universal.NOSUCHINSTANCE || bValueType == Universal.ENDOFMIBVIEW)
                         {
                             if (bValueType == Universal.ENDOFMIBVIEW && !bThrowAtEnd)
                                 continue;
-                            throw new Exception("SNMP exception 0x" + bValueType.ToString("x2") + " for " + oPdu[3][i][0]);
+                            throw new Exception("SNMP exception 0x" + bValueType.ToString("x2") + " for " + oResponse[3][i][0]);
                         }
-                        oResult.Add(oPdu[3][i]);
+                        oResult.Add(oResponse[3][i]);
                     }
                     return oResult.ToArray();
                 }

@@ -30,7 +30,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
         /// <summary>
         /// A constructed value (SEQUENCE or a PDU) holding the given elements.
         /// </summary>
-        internal Universal(byte bType, params Universal[] oItems)
+        internal Universal(byte bType, Universal[] oItems)
         {
             mbType = bType;
             moItems = oItems;
