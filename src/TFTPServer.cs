@@ -274,6 +274,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     mySocket.Shutdown(SocketShutdown.Receive);
             } 
             catch (ObjectDisposedException){}
+            catch (SocketException){}
 
             CurrStates.Clear();
         }

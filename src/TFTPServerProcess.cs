@@ -185,6 +185,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 					AddMsg("Caught socket object disposed exception in " + mb.Name);
 					AddMsg("Socket exception: " + nodee.Message + "\n" + nodee.StackTrace);
 				}
+				catch(SocketException)
+				{
+				}
 
 			}//end if(mySocket != null)
 		}//end destructor
