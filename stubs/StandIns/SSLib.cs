@@ -70,7 +70,6 @@ namespace SSLib.SSHC
 
     public class SSHConnection
     {
-        private static readonly string[] CipherNames = { "3des-cbc", "aes128-ctr", "blowfish-cbc" };
         private static readonly string[] HostKeyNames = { "ssh-dss", "rsa-sha2-256" };
 
         private readonly ShellSession moSession;
@@ -92,7 +91,7 @@ namespace SSLib.SSHC
         {
             IPEndPoint oRemote = (IPEndPoint)s.RemoteEndPoint;
             string sIdentityFile = param.AuthenticationType == AuthenticationType.IdentityFile ? param.IdentityFile : null;
-            string sCipher = param.PreferableCipherAlgorithms != null && param.PreferableCipherAlgorithms.Length > 0 ? CipherNames[(int)param.PreferableCipherAlgorithms[0]] : null;
+            string sCipher = param.PreferableCipherAlgorithms != null && param.PreferableCipherAlgorithms.Length > 0 ? ShellSession.CipherNames[(int)param.PreferableCipherAlgorithms[0]] : null;
             string sHostKey = param.PreferableHostKeyAlgorithms != null && param.PreferableHostKeyAlgorithms.Length > 0 ? HostKeyNames[(int)param.PreferableHostKeyAlgorithms[0]] : null;
             ShellSession oSession = new ShellSession(oRemote.Address.ToString(), oRemote.Port, param.UserName, param.Password, sIdentityFile, sCipher, sHostKey, 0);
             return new SSHConnection(param, receiver, oSession);

@@ -12,6 +12,9 @@ namespace StandIns
 {
     internal sealed class ShellSession
     {
+        /// <summary>SSH.NET's names of the ciphers TripleDES, AES128 and Blowfish, in that order.</summary>
+        internal static readonly string[] CipherNames = { "3des-cbc", "aes128-ctr", "blowfish-cbc" };
+
         private readonly SshClient moClient;
         private ShellStream moShell;
         private int miClosed = 0;

@@ -43,13 +43,6 @@ namespace WeOnlyDo.Client
         public event DataReceivedDelegate DataReceivedEvent;
         public event StateChangedDelegate StateChangedEvent;
 
-        private static readonly Dictionary<EncryptionMethods, string> CipherNames = new Dictionary<EncryptionMethods, string>
-        {
-            { EncryptionMethods.TripleDES, "3des-cbc" },
-            { EncryptionMethods.AES128, "aes128-ctr" },
-            { EncryptionMethods.Blowfish, "blowfish-cbc" }
-        };
-
         private ShellSession moSession;
         private readonly List<byte> mbReceived = new List<byte>();
 
@@ -72,7 +65,7 @@ namespace WeOnlyDo.Client
             RaiseState(States.Connecting);
             try
             {
-                moSession = new ShellSession(host, Port, Login, Password, null, CipherNames[Encryption], null, Timeout);
+                moSession = new ShellSession(host, Port, Login, Password, null, ShellSession.CipherNames[(int)Encryption], null, Timeout);
             }
             catch (Exception exc)
             {
