@@ -45,6 +45,7 @@ namespace WeOnlyDo.Client
 
         private ShellSession moSession;
         private readonly List<byte> mbReceived = new List<byte>();
+        private readonly System.Threading.ManualResetEventSlim moFirstData = new System.Threading.ManualResetEventSlim(false);
 
         public string LicenseKey { get; set; }
         public string Login { get; set; }
@@ -57,8 +58,8 @@ namespace WeOnlyDo.Client
 
         /// <summary>
         /// Connects with password authentication and starts a shell. The outcome comes by the
-        /// events: the state goes Connecting, then Connected (or Disconnected on failure), and
-        /// ConnectedEvent carries the error, if any.
+        /// events: the state goes Connecting, then Connected once the shell's first output has
+        /// arrived (or Disconnected on failure), and ConnectedEvent carries the error, if any.
         /// </summary>
         public void Connect(string host)
         {
@@ -74,9 +75,11 @@ namespace WeOnlyDo.Client
                 RaiseState(States.Disconnected);
                 return;
             }
+            moFirstData.Reset();
+            moSession.OpenShell(0, OnShellData, OnShellClosed, null);
+            moFirstData.Wait(TimeSpan.FromSeconds(Timeout));
             RaiseState(States.Connected);
             ConnectedEvent?.Invoke(this, new ConnectedArgs());
-            moSession.OpenShell(0, OnShellData, OnShellClosed, null);
         }
 
         /// <summary>
@@ -120,6 +123,7 @@ namespace WeOnlyDo.Client
                     mbReceived.Add(bData[i]);
             }
             DataReceivedEvent?.Invoke(this, new DataReceivedArgs());
+            moFirstData.Set();
         }
 
         private void OnShellClosed()
