@@ -468,7 +468,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
                     if (!isSSh)
                     {
-                        objnoregex = new System.Text.RegularExpressions.Regex("object-group network [0-9a-zA-Z_/-]*\r\n( network-object host [0-9a-zA-Z_/-]*\r*\n*)*");
+                        objnoregex = new System.Text.RegularExpressions.Regex("object-group network [0-9a-zA-Z_/-]*\r\n( network-object host [0-9a-zA-Z._/-]*\r*\n*)*");
                         objnomatch = objnoregex.Match(scriptvalueeditedmore);
                         while (objnomatch.Success)
                         {
@@ -664,8 +664,8 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         objgroup_index = scriptvalueeditedmore.IndexOf("object-group service");
                         while (objgroup_index > 0)
                         {
-                            objgroup_end_index = scriptvalueeditedmore.Substring(objgroup_index + 1).IndexOf("object-group") + 1;
-                            if (objgroup_end_index < 0)
+                            objgroup_end_index = scriptvalueeditedmore.Substring(objgroup_index + 1).IndexOf("\nobject-group") + 1;
+                            if (objgroup_end_index <= 0 || scriptvalueeditedmore.Substring(objgroup_index + 1, objgroup_end_index).Contains("access-list"))
                             {
                                 objgroup_end_index = scriptvalueeditedmore.Substring(objgroup_index + 1).IndexOf("access-list");
                             }
@@ -766,7 +766,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                                     netobj_txt = objgroup_netobj_txt.Substring(prevstartpos, netobjlen);
                                     netobj_txt = netobj_txt.Replace("<--- More --->", "");
                                     netobj_txt = netobj_txt.Replace("\r\n", "");
-                                    string[] temp1 = netobj_txt.Split(' ');
+                                    string[] temp1 = netobj_txt.Trim().Split(' ');
 
                                     grptype = temp1[0].ToString();
 

@@ -52,6 +52,18 @@ namespace CABusinessLogicLayer.Tests
         }
 
         [Fact]
+        public void ACLProcessReadsTheFirewallOverSsh()
+        {
+            AuditN oFirewall = new AuditN();
+            UDTResult oResult = oFirewall.Initialization(moDevices.Info(moDevices.FirewallSsh, true, "pix", DeviceFixture.Password));
+            Assert.Equal(2000, oResult.RetVal);
+            DataSet oAcl = oFirewall.ACLProcess((string)oResult.DataTable.Rows[1]["ScriptValue"], true);
+            oFirewall.finish();
+
+            TelnetAuditTests.AssertFirewallAcl(oAcl);
+        }
+
+        [Fact]
         public void WrongSshPasswordDoesNotAuthenticate()
         {
             UDTResult oResult = new AuditN().Initialization(moDevices.Info(moDevices.RouterSsh, true, DeviceFixture.User, "wrong"));

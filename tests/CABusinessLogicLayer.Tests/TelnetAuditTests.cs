@@ -164,16 +164,22 @@ namespace CABusinessLogicLayer.Tests
             DataSet oNone = oRouter.ACLProcess("access-list 10 permit any", false);
             oRouter.finish();
 
+            AssertFirewallAcl(oAcl);
+            Assert.Null(oNone);
+        }
+
+        /// <summary>The asa data's zones and rules, as ACLProcess gives them over Telnet and over SSH.</summary>
+        internal static void AssertFirewallAcl(DataSet oAcl)
+        {
             DataTable oZones = oAcl.Tables[0];
             Assert.Equal(new[] { "External|outside|203.0.113.2 255.255.255.0|0|outside_access_in", "Internal|inside|192.168.10.1 255.255.255.0|100|inside_access_in", "DMZ|dmz|172.16.20.1 255.255.255.0|50|dmz_access_in" },
                 oZones.Rows.Cast<DataRow>().Select(r => string.Join("|", r.ItemArray).Trim()));
             DataTable oRules = oAcl.Tables[1];
             Assert.Equal(4, oRules.Rows.Count);
-            Assert.Equal(new object[] { "0", "outside_access_in", "permit", "tcp", "any", "web-server-1, web-server-2" }, oRules.Rows[0].ItemArray.Take(6));
+            Assert.Equal(new object[] { "0", "outside_access_in", "permit", "tcp", "any", "web-server-1, web-server-2, 172.16.20.12", "Destination: tcp www, Destination: tcp https" }, oRules.Rows[0].ItemArray.Take(7));
             Assert.Equal(new object[] { "1", "outside_access_in", "deny", "ip", "any", "any" }, oRules.Rows[1].ItemArray.Take(6));
             Assert.Equal("192.168.10.0 255.255.255.0", oRules.Rows[2]["SourceAddress"]);
             Assert.Equal("Destination: domain", oRules.Rows[3]["Service"]);
-            Assert.Null(oNone);
         }
     }
 }
