@@ -731,7 +731,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 							else
 							{
 								//These are the options were acking to start transfer 									
-								if(ReceivedBytes[3] == 0 && ReceivedBytes[4] == 0 &&
+								if(ReceivedBytes[2] == 0 && ReceivedBytes[3] == 0 &&
 									(this.State.BlocksizeOption || this.State.TimeoutOption ))
 								{
 									AddMsg(this.ident.ToString() + ": Got an ACK so options were accepted");
@@ -799,12 +799,12 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				{
 					string[] FoundOptions = this.FindOptions(ReceivedBytes,NumBytesReceived);
 					//if we are accepting options and there is an option
-					if(this.AllowOptions && FoundOptions.Length > 2)
+					if(this.AllowOptions && FoundOptions.Length > 0)
 					{
 						try
 						{
 							//process TFTP options		
-							for(int i = 2; i < FoundOptions.Length; i++)//2 skips opcode
+							for(int i = 0; i < FoundOptions.Length; i++)//an OACK holds options only
 							{
 								switch(FoundOptions[i].ToLower())
 								{
@@ -851,6 +851,11 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 						//we need to send data
 						byte[] PayloadOACK = new byte[4];
 						this.SendNextDataDatagram(PayloadOACK,RemoteEndPoint,RemoteEndPointString);
+					}
+					else if(this.ClientMode)
+					{
+						//client did a get request, ACK block 0 to start the transfer
+						Send(RemoteEndPoint,new byte[]{0,4,0,0});
 					}
 				}
 
@@ -1261,9 +1266,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				RRQ.Add( Convert.ToByte(0));
 			}
 
+			State = CreateNewState(ep,2,Filename,"octet",TransferSize);
 			AddMsg("Sending get request for file " + Filename + " to " + Host + ":" + Port.ToString());
 			Send(ep,(byte[])RRQ.ToArray(typeof(byte)));
-			State = CreateNewState(ep,2,Filename,"octet",TransferSize);
 		}
 
 		public void PutFile(string Host, int Port, string Filename, bool Filesize, int Timeout, int TransferSize)
@@ -1349,9 +1354,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				}
 
 				fInfo = null;
+				State = CreateNewState(ep,1,RealFilename,"octet",TransferSize);
 				AddMsg("Sending put request for file " + RealFilename + " to " + Host);
 				Send(ep,(byte[])WRQ.ToArray(typeof(byte)));
-				State = CreateNewState(ep,1,RealFilename,"octet",TransferSize);
 			}
 			else
 			{

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -49,6 +50,17 @@ namespace CABusinessLogicLayer.Tests
             return oClient;
         }
 
+        /// <summary>A get as the first transfer of a fresh client; the file it wrote, once the transfer closed.</summary>
+        private byte[] Get(int iPort, string sName, bool bFilesize, int iBlockSize)
+        {
+            string sLocal = Path.Combine(msClientFolder, sName);
+            File.Delete(sLocal);
+            TFTPServerProcess oProcess = null;
+            Client(p => oProcess = p).GetFile("127.0.0.1", iPort, sName, bFilesize, 1, iBlockSize);
+            Assert.True(SpinWait.SpinUntil(() => oProcess.CurrState.TransferState.Closed, 10000));
+            return File.ReadAllBytes(sLocal);
+        }
+
         [Fact]
         public void GetFileFetchesTheServersFileByteForByte()
         {
@@ -56,15 +68,50 @@ namespace CABusinessLogicLayer.Tests
             File.WriteAllBytes(Path.Combine(msServerFolder, "router.cfg"), bContent);
             int iPort = FreeUdpPort();
             TFTPServer oServer = StartServer(iPort, "Read and Write", "");
-            TFTPServerProcess oProcess = null;
-            TFTPServer oClient = Client(p => oProcess = p);
 
-            oClient.GetFile("127.0.0.1", iPort, "router.cfg", false, 1, 512);
-
-            string sLocal = Path.Combine(msClientFolder, "router.cfg");
-            Assert.True(SpinWait.SpinUntil(() => oProcess.CurrState.TransferState.Closed, 10000));
-            Assert.Equal(bContent, File.ReadAllBytes(sLocal));
+            for (int i = 0; i < 20; i++)
+                Assert.Equal(bContent, Get(iPort, "router.cfg", false, 512));
             oServer.StopListener();
+        }
+
+        [Fact]
+        public void TransfersWithOptionsUseTheAcknowledgedBlockSize()
+        {
+            byte[] bContent = Enumerable.Range(0, 2100).Select(i => (byte)(i * 5)).ToArray();
+            string sLocal = Path.Combine(msClientFolder, "flash.bin");
+            File.WriteAllBytes(sLocal, bContent);
+            int iPort = FreeUdpPort();
+            TFTPServer oServer = StartServer(iPort, "Read and Write", "");
+            TFTPServerProcess oProcess = null;
+
+            Client(p => oProcess = p).PutFile("127.0.0.1", iPort, sLocal, true, 1, 1024);
+
+            string sRemote = Path.Combine(msServerFolder, "flash.bin");
+            Assert.True(SpinWait.SpinUntil(() => oProcess.CurrState.TransferState.Closed, 10000));
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(sRemote) && new FileInfo(sRemote).Length >= bContent.Length, 5000));
+            Assert.Equal(bContent, File.ReadAllBytes(sRemote));
+            Assert.Equal(bContent, Get(iPort, "flash.bin", true, 1024));
+            oServer.StopListener();
+        }
+
+        [Fact]
+        public void GetFileWithOptionsAcknowledgesTheOackOfAServerThatWaitsForIt()
+        {
+            byte[] bContent = Enumerable.Range(0, 2100).Select(i => (byte)(i * 11)).ToArray();
+            File.WriteAllBytes(Path.Combine(msServerFolder, "ios.bin"), bContent);
+            int iPort = FreeUdpPort();
+            Process oServer = Process.Start(new ProcessStartInfo("in.tftpd", "-L -a 127.0.0.1:" + iPort + " -u " + Environment.UserName + " -s " + msServerFolder));
+            SpinWait.SpinUntil(() => File.ReadAllText("/proc/net/udp").Contains("0100007F:" + iPort.ToString("X4")), 5000);
+            try
+            {
+                for (int i = 0; i < 200; i++)
+                    Assert.Equal(bContent, Get(iPort, "ios.bin", true, 1024));
+            }
+            finally
+            {
+                oServer.Kill();
+                oServer.WaitForExit();
+            }
         }
 
         [Fact]
@@ -94,15 +141,15 @@ namespace CABusinessLogicLayer.Tests
             TFTPServer oServer = StartServer(iPort, "Read Only", "");
             TFTPServerProcess oGet = null;
             Client(p => oGet = p).GetFile("127.0.0.1", iPort, "missing.cfg", false, 1, 512);
-            Assert.True(SpinWait.SpinUntil(() => oGet.CurrState.ErrorOccurred, 10000));
-            Assert.Contains("File not found.", oGet.CurrState.ErrorMsg);
+            Assert.True(SpinWait.SpinUntil(() => oGet.CurrState.ErrorMsg.Contains("File not found."), 10000));
+            Assert.True(oGet.CurrState.ErrorOccurred);
 
             string sLocal = Path.Combine(msClientFolder, "new.cfg");
             File.WriteAllText(sLocal, "hostname Router");
             TFTPServerProcess oPut = null;
             Client(p => oPut = p).PutFile("127.0.0.1", iPort, sLocal, false, 1, 512);
-            Assert.True(SpinWait.SpinUntil(() => oPut.CurrState.ErrorOccurred, 10000));
-            Assert.Contains("Access violation.", oPut.CurrState.ErrorMsg);
+            Assert.True(SpinWait.SpinUntil(() => oPut.CurrState.ErrorMsg.Contains("Access violation."), 10000));
+            Assert.True(oPut.CurrState.ErrorOccurred);
             Assert.False(File.Exists(Path.Combine(msServerFolder, "new.cfg")));
             oServer.StopListener();
         }
