@@ -20,7 +20,7 @@ namespace CABusinessLogicLayer.Tests
         [Fact]
         public void AuditOverSshReadsTheDeviceAndChecksItsConfig()
         {
-            int iBefore = moDevices.Router.OpenSessions;
+            Assert.True(SpinWait.SpinUntil(() => moDevices.Router.OpenSessions == 0, 5000));
             AuditN oAudit = new AuditN();
             UDTResult oResult = oAudit.Initialization(moDevices.Info(moDevices.RouterSsh, true, DeviceFixture.User, DeviceFixture.Password));
 
@@ -33,10 +33,10 @@ namespace CABusinessLogicLayer.Tests
             Assert.True(oFound.pbIsVulnExist);
             Assert.False(oMissing.pbIsVulnExist);
             Assert.Equal("12.3(4)T4", oFound.VIRouterInfo.psIOSVersion);
-            Assert.Equal(iBefore + 1, moDevices.Router.OpenSessions);
+            Assert.Equal(1, moDevices.Router.OpenSessions);
 
             oAudit.finish();
-            Assert.True(SpinWait.SpinUntil(() => moDevices.Router.OpenSessions == iBefore, 5000));
+            Assert.True(SpinWait.SpinUntil(() => moDevices.Router.OpenSessions == 0, 5000));
         }
 
         [Fact]

@@ -46,10 +46,14 @@ namespace CABusinessLogicLayer.Tests
         [Fact]
         public void WrongLoginsAndSecretsGiveTheirErrorCodes()
         {
-            UDTResult oBadLogin = new AuditN().Initialization("127.0.0.1", moDevices.RouterTelnet, DeviceFixture.Enable, "wrong", "", DeviceFixture.User);
-            UDTResult oBadSecret = new AuditN().Initialization("127.0.0.1", moDevices.RouterTelnet, "wrong", DeviceFixture.Password, "", DeviceFixture.User);
-            UDTResult oBadLinePassword = new AuditN().Initialization("127.0.0.1", moDevices.FirewallTelnet, DeviceFixture.Enable, "wrong", "", "");
+            AuditN oLogin = new AuditN(), oSecret = new AuditN(), oLinePassword = new AuditN();
+            UDTResult oBadLogin = oLogin.Initialization("127.0.0.1", moDevices.RouterTelnet, DeviceFixture.Enable, "wrong", "", DeviceFixture.User);
+            UDTResult oBadSecret = oSecret.Initialization("127.0.0.1", moDevices.RouterTelnet, "wrong", DeviceFixture.Password, "", DeviceFixture.User);
+            UDTResult oBadLinePassword = oLinePassword.Initialization("127.0.0.1", moDevices.FirewallTelnet, DeviceFixture.Enable, "wrong", "", "");
             UDTResult oNoDevice = new AuditN().Initialization("127.0.0.1", 1, DeviceFixture.Enable, DeviceFixture.Password, "", DeviceFixture.User);
+            oLogin.finish();
+            oSecret.finish();
+            oLinePassword.finish();
 
             Assert.Equal(2007, oBadLogin.RetVal);
             Assert.Equal(2105, oBadSecret.RetVal);
@@ -143,13 +147,13 @@ namespace CABusinessLogicLayer.Tests
         [Fact]
         public void FinishEndsTheDevicesSession()
         {
-            int iBefore = moDevices.Router.OpenSessions;
+            Assert.True(SpinWait.SpinUntil(() => moDevices.Router.OpenSessions == 0, 5000));
             AuditN oAudit = ConnectRouter();
-            Assert.Equal(iBefore + 1, moDevices.Router.OpenSessions);
+            Assert.Equal(1, moDevices.Router.OpenSessions);
 
             oAudit.finish();
 
-            Assert.True(SpinWait.SpinUntil(() => moDevices.Router.OpenSessions == iBefore, 5000));
+            Assert.True(SpinWait.SpinUntil(() => moDevices.Router.OpenSessions == 0, 5000));
         }
 
         [Fact]
