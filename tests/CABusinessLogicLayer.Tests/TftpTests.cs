@@ -61,6 +61,19 @@ namespace CABusinessLogicLayer.Tests
             return File.ReadAllBytes(sLocal);
         }
 
+        /// <summary>A put of the content from a fresh client; the file the server wrote, once it has the content's length.</summary>
+        private byte[] Put(int iPort, string sName, byte[] bContent, bool bFilesize, int iBlockSize)
+        {
+            string sLocal = Path.Combine(msClientFolder, sName);
+            File.WriteAllBytes(sLocal, bContent);
+            TFTPServerProcess oProcess = null;
+            Client(p => oProcess = p).PutFile("127.0.0.1", iPort, sLocal, bFilesize, 1, iBlockSize);
+            string sRemote = Path.Combine(msServerFolder, sName);
+            Assert.True(SpinWait.SpinUntil(() => oProcess.CurrState.TransferState.Closed, 10000));
+            Assert.True(SpinWait.SpinUntil(() => File.Exists(sRemote) && new FileInfo(sRemote).Length == bContent.Length, 5000));
+            return File.ReadAllBytes(sRemote);
+        }
+
         [Fact]
         public void GetFileFetchesTheServersFileByteForByte()
         {
@@ -78,18 +91,10 @@ namespace CABusinessLogicLayer.Tests
         public void TransfersWithOptionsUseTheAcknowledgedBlockSize()
         {
             byte[] bContent = Enumerable.Range(0, 2100).Select(i => (byte)(i * 5)).ToArray();
-            string sLocal = Path.Combine(msClientFolder, "flash.bin");
-            File.WriteAllBytes(sLocal, bContent);
             int iPort = FreeUdpPort();
             TFTPServer oServer = StartServer(iPort, "Read and Write", "");
-            TFTPServerProcess oProcess = null;
 
-            Client(p => oProcess = p).PutFile("127.0.0.1", iPort, sLocal, true, 1, 1024);
-
-            string sRemote = Path.Combine(msServerFolder, "flash.bin");
-            Assert.True(SpinWait.SpinUntil(() => oProcess.CurrState.TransferState.Closed, 10000));
-            Assert.True(SpinWait.SpinUntil(() => File.Exists(sRemote) && new FileInfo(sRemote).Length >= bContent.Length, 5000));
-            Assert.Equal(bContent, File.ReadAllBytes(sRemote));
+            Assert.Equal(bContent, Put(iPort, "flash.bin", bContent, true, 1024));
             Assert.Equal(bContent, Get(iPort, "flash.bin", true, 1024));
             oServer.StopListener();
         }
@@ -118,19 +123,10 @@ namespace CABusinessLogicLayer.Tests
         public void PutFileSendsTheClientsFileByteForByte()
         {
             byte[] bContent = Enumerable.Range(0, 700).Select(i => (byte)(i * 3)).ToArray();
-            string sLocal = Path.Combine(msClientFolder, "backup.cfg");
-            File.WriteAllBytes(sLocal, bContent);
             int iPort = FreeUdpPort();
             TFTPServer oServer = StartServer(iPort, "Read and Write", "");
-            TFTPServerProcess oProcess = null;
-            TFTPServer oClient = Client(p => oProcess = p);
 
-            oClient.PutFile("127.0.0.1", iPort, sLocal, false, 1, 512);
-
-            string sRemote = Path.Combine(msServerFolder, "backup.cfg");
-            Assert.True(SpinWait.SpinUntil(() => oProcess.CurrState.TransferState.Closed, 10000));
-            Assert.True(SpinWait.SpinUntil(() => File.Exists(sRemote) && new FileInfo(sRemote).Length == bContent.Length, 5000));
-            Assert.Equal(bContent, File.ReadAllBytes(sRemote));
+            Assert.Equal(bContent, Put(iPort, "backup.cfg", bContent, false, 512));
             oServer.StopListener();
         }
 
