@@ -69,6 +69,10 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             if (args.Error == null)
             {
             }
+            else
+            {
+                connectionfailed = true;
+            }
         }
 
         delegate void DisconnectedCallback(System.Object Sender, System.EventArgs Args);
@@ -87,8 +91,8 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             int j = 0;
             while (index < recievedddata.Length)
             {
-                // An escape byte (27) starts a skip over bytes until the first ASCII letter is
-                // reached. When that letter is 109, a CR LF pair (13, 10) is emitted.
+                // An escape byte (27) starts a skip over bytes up to and including the first ASCII
+                // letter. When that letter is 109, a CR LF pair (13, 10) is emitted.
                 if (recievedddata[index] == 27)
                 {
                     while (index < recievedddata.Length && !((recievedddata[index] > 64 && recievedddata[index] < 91) || (recievedddata[index] > 96 && recievedddata[index] < 123))) { index++; }
@@ -99,7 +103,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         tempdata[j] = 10;
                         j++;
                     }
-
+                    index++;
                 }
                 else if (recievedddata[index] == 8 || recievedddata[index] == 0) { index++; }
                 else
@@ -109,10 +113,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     j++;
                 }
             }
-            // Each chunk is trimmed before it is appended. Whitespace at its ends is lost,
-            // including a line break emitted at its very start or end, and chunks join with no
-            // separator.
-            ssReceivedData = ssReceivedData + new string(System.Text.Encoding.ASCII.GetChars(tempdata, 0, j)).Trim();
+            ssReceivedData = ssReceivedData + new string(System.Text.Encoding.ASCII.GetChars(tempdata, 0, j));
             Text = ssReceivedData;
             dataReceived = true;
         }

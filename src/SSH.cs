@@ -127,12 +127,14 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         udtResult.Source="FileName: "+ sf.GetFileName()+"\r\nMethod: "+ sf.GetMethod().Name + " \r\nLine#: " +    sf.GetFileLineNumber();
                         udtResult.Message = "Not Connected to " + IP.ToString();
                         udtResult.WriteError();
+                        Close();
                         return false;
                     }
                     reader.connectionfailed = false;
                     CheckTimerThreadNoThread();
                     if (reader.connectionfailed)
                     {
+                        Close();
                         return false;
                     }
                     return true;
@@ -196,7 +198,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 if (!this.mbAuthenticatedSuccessFully)
                 {
 
-                    msRecieveData = reader.ssReceivedData;
+                    msRecieveData = reader.ssReceivedData.Trim();
                 }
                 if (msRecieveData.IndexOf(msBadCredResponse) != -1)
                 {
@@ -282,7 +284,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     {
                         r = true;
                         reader.dataReceived = false;
-                        RunCommand("enable\r\n");
+                        RunCommand("enable");
                         if (!WaitforDataReceived())
                         {
                         }
@@ -315,7 +317,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     }
                     else if (!mbTelnetConnected)
                     {
-                        if (this.msTelnetUserName.Trim() == string.Empty)
+                        if (string.IsNullOrWhiteSpace(this.msTelnetUserName))
                         {
                             st = new System.Diagnostics.StackTrace(new System.Diagnostics.StackFrame(true));
                             sf = st.GetFrame(0);
@@ -411,7 +413,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     return udtResult;
 
                 }
-                if (msRecieveData.Length > 3)
+                if (msRecieveData.Length > 3 && udtResult.RetVal == 0)
                    if (msRecieveData.LastIndexOf('>')!=-1)
                     {
 
@@ -453,10 +455,10 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
             }
 
-            if (!mbAuthenticatedSuccessFully)
+            if (!mbAuthenticatedSuccessFully && udtResult.RetVal == 0)
             {
                 udtResult = AuthenticateOnRouter();
-                if (!mbAuthenticatedSuccessFully)
+                if (!mbAuthenticatedSuccessFully && udtResult.RetVal == 0)
                 {
                     udtResult.RetVal = -1;
                 }
@@ -534,6 +536,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
         private void CheckTimerThreadNoThread()
         {
             reader.connectionfailed = false;
+            int iWaits = 0;
             while (true)
             {
 
@@ -573,7 +576,12 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 {
                     return;
                 }
-                this.reader.connectionfailed = true;
+                if (++iWaits > 30)
+                {
+                    this.reader.connectionfailed = true;
+                    return;
+                }
+                System.Threading.Thread.Sleep(500);
             }
         }
         public string GetValidString(string str)
@@ -707,7 +715,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     udtResult.RetVal = 101;
                     if (reader.ssReceivedData.StartsWith(reader.error_start + "enable^ERROR: % Invalid input detected at '^' marker."))
                     {
-                        reader.ssReceivedData = reader.ssReceivedData.Substring(reader.error_start.Length + 52);
+                        reader.ssReceivedData = reader.ssReceivedData.Substring(reader.error_start.Length + 53);
                     }
                     Regex r1 = new Regex(@"Type help or '\?' for a list of available commands.[a-z A-Z 0-9 - _ /]*> \r\n\r[a-z A-Z 0-9 - _ /]*>enable\r\nPassword:\**\r\n\r[a-z A-Z 0-9 - _ /]*#enable\r\nType help or '\?' for a list of available commands.");
                     Match m = r1.Match(reader.ssReceivedData);
@@ -756,6 +764,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     {
                         System.Threading.Thread.Sleep(1000);
                     }
+                    manual.Reset();
+                    mbTimerStopped = false;
+                    new Thread(new ThreadStart(CheckTimerThread)).Start();
                     reader._conn.Send(cmd);
                     if (manual.WaitOne(10000, false))
                     {
@@ -763,7 +774,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         udtResult.RetVal = 101;
                         if (reader.ssReceivedData.StartsWith(reader.error_start + "enable^ERROR: % Invalid input detected at '^' marker."))
                         {
-                            reader.ssReceivedData = reader.ssReceivedData.Substring(reader.error_start.Length + 52);
+                            reader.ssReceivedData = reader.ssReceivedData.Substring(reader.error_start.Length + 53);
                         }
                         if (reader.ssReceivedData.Length > 50)
                         {
@@ -775,6 +786,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         udtResult.Message = GetValidString(reader.ssReceivedData);
                         return udtResult;
                     }
+                    mbTimerStopped = true;
                     udtResult.RetVal = 2100;
                     udtResult.Source="FileName: "+ sf.GetFileName()+"\r\nMethod: "+ sf.GetMethod().Name + " \r\nLine#: " +    sf.GetFileLineNumber();
                     udtResult.Message = reader.Text;

@@ -118,6 +118,8 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
                 catch(Exception ex)
                 {
                     this.s.Disconnect(false);
+                    this.s.Close();
+                    this.manual.Set();
                     return false;
                 }
                 this.manual.Set();
@@ -126,6 +128,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
             catch(Exception ex)
             {
                 string msg=ex.Message;
+                this.manual.Set();
+                if(this.s!=null)
+                    this.s.Close();
                 return false;
             }
         }
@@ -152,7 +157,14 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
                 cp = new SSHConnectionParameter();
                 cp.UserName = this.msTelnetUserName;
                 cp.Password = this.msTelnetPasswd;
-                cp.Protocol = SSHProtocol.SSH_1;
+                if(selectedSSHVer == SSHVersion.SSH2)
+                {
+                    cp.Protocol = SSHProtocol.SSH_2;
+                }
+                else
+                {
+                    cp.Protocol = SSHProtocol.SSH_1;
+                }
 
                 if(this.oChkPKE)
                 {
@@ -189,6 +201,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
                 catch(Exception ex)
                 {
                     string msg=ex.Message;
+                    throw;
                 }      
                 this.ch = _conn.OpenShell((ISSHChannelEventReceiver) this.reader);
                 this.reader._pf = this.ch;
@@ -205,8 +218,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
             catch(Exception ex)
             {
                 string msg=ex.Message;
-            
-            
+                this.manual.Set();
+                if(this.s!=null)
+                    this.s.Close();
                 return false;
             }
         }
@@ -322,7 +336,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
                         if(!r)
                         {
                             r = true;
-                            this.RunCommand("enable" + "\r\n");
+                            this.RunCommand("enable");
                         }
                         else
                         {
@@ -452,10 +466,10 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
                         }
                     }
                 }
-                if(!this.mbAuthenticatedSuccessFully)
+                if(!this.mbAuthenticatedSuccessFully && obj.RetVal == 0)
                 {
                     obj = this.AuthenticateOnRouter();
-                    if(!this.mbAuthenticatedSuccessFully)
+                    if(!this.mbAuthenticatedSuccessFully && obj.RetVal == 0)
                     {
                         obj.RetVal = -1;
                     }
@@ -540,7 +554,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
             try
             {
                 char[] ch=str.ToCharArray();
-                int index=0;
+                int index=-1;
                 for(int i=0;i<ch.Length;i++)
                 {
                     if(ch[i]==8)
@@ -666,7 +680,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
         private int count = 0;
         private bool mbAuthenticatedSuccessFully = false;
         private string msRecieveData = null;
-        private static SSHConnection _conn;
+        private SSHConnection _conn;
         public SSHVersion selectedSSHVer=SSHVersion.SSH1;
         private StackTrace st;
         private StackFrame sf;

@@ -1,7 +1,9 @@
 using System.Data;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using WelnoRel.SAMS.CABusinessLogicLayer;
+using WelnoRel.SAMS.Common;
 using WelnoRel.SAMS.UDT;
 using Xunit;
 
@@ -69,6 +71,38 @@ namespace CABusinessLogicLayer.Tests
             UDTResult oResult = new AuditN().Initialization(moDevices.Info(moDevices.RouterSsh, true, DeviceFixture.User, "wrong"));
 
             Assert.NotEqual(2000, oResult.RetVal);
+
+            CiscoInformation oWrongEnable = moDevices.Info(moDevices.RouterSsh, true, DeviceFixture.User, DeviceFixture.Password);
+            oWrongEnable.psEnablePasswd = "wrong";
+            AuditN oAudit = new AuditN();
+            Assert.Equal(2105, oAudit.Initialization(oWrongEnable).RetVal);
+            oAudit.finish();
+        }
+
+        private SSH NewSsh()
+        {
+            SSH oSsh = new SSH();
+            oSsh.IP = "127.0.0.1";
+            oSsh.port = moDevices.RouterSsh;
+            oSsh.CAlgorithm = "AES128";
+            oSsh.psTelnetUserName = DeviceFixture.User;
+            oSsh.psTelnetPasswd = DeviceFixture.Password;
+            oSsh.psEnablePasswd = DeviceFixture.Enable;
+            Assert.True(oSsh.Connect());
+            Assert.Equal(2000, oSsh.AuthenticateOnRouter().RetVal);
+            return oSsh;
+        }
+
+        [Fact]
+        public void SshCommandsEndWhenTheOutputOrTheSessionEnds()
+        {
+            SSH oSsh = NewSsh();
+            UDTResult oCopy = oSsh.RunCommandCopy("show version");
+            Assert.Equal(101, oCopy.RetVal);
+            Assert.Contains("Version 12.3(4)T4", oCopy.Message);
+
+            Assert.True(Task.Run(() => oSsh.RunCommand("exit")).Wait(40000));
+            oSsh.Close();
         }
     }
 }

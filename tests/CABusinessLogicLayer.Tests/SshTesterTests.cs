@@ -48,6 +48,11 @@ namespace CABusinessLogicLayer.Tests
 
             Assert.True(oTester.ConnectnonCisco());
             Assert.True(oTester.Close());
+
+            Tester oWrong = NewTester("wrong");
+            oWrong.selectedSSHVer = Tester.SSHVersion.SSH2;
+            Assert.False(oWrong.ConnectnonCisco());
+            Assert.True(oWrong.manual.WaitOne(0));
         }
 
         [Fact]
@@ -71,7 +76,33 @@ namespace CABusinessLogicLayer.Tests
             Tester oTester = NewTester("wrong");
 
             Assert.False(oTester.Connect());
+            Assert.True(oTester.manual.WaitOne(0));
             Assert.NotEqual(2000, oTester.AuthenticateOnRouter().RetVal);
+        }
+
+        [Fact]
+        public void TesterReportsAWrongEnableSecret()
+        {
+            Tester oTester = NewTester(DeviceFixture.Password);
+            oTester.psEnablePasswd = "wrong";
+
+            Assert.True(oTester.Connect());
+            Assert.Equal(2105, oTester.AuthenticateOnRouter().RetVal);
+            Assert.True(oTester.Close());
+        }
+
+        [Fact]
+        public void TestersKeepTheirOwnConnections()
+        {
+            Tester oFirst = NewTester(DeviceFixture.Password);
+            Tester oSecond = NewTester(DeviceFixture.Password);
+            Assert.True(oFirst.Connect());
+            Assert.True(oSecond.Connect());
+
+            Assert.False(NewTester("wrong").Connect());
+            Assert.True(oFirst.Close());
+            Assert.Equal(2000, oSecond.AuthenticateOnRouter().RetVal);
+            Assert.True(oSecond.Close());
         }
     }
 }
