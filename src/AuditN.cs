@@ -47,7 +47,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     {
                         Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
                         objGenInfo.header = "Error in Running Command Initialization";
-                        objGenInfo.details = oUDTResult.Message;
+                        objGenInfo.details = oUDTResultVersion.Message;
                         arrExceptions.Add(objGenInfo);
                     }
 
@@ -192,7 +192,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         {
                             Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
                             objGenInfo.header = "Error in Running Command Initialization";
-                            objGenInfo.details = oUDTResult.Message;
+                            objGenInfo.details = oUDTResultVersion.Message;
                             arrExceptions.Add(objGenInfo);
                         }
                     }
@@ -251,7 +251,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         {
                             Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
                             objGenInfo.header = "Error in Running Command Initialization";
-                            objGenInfo.details = oUDTResult.Message;
+                            objGenInfo.details = oUDTResultVersion.Message;
                             arrExceptions.Add(objGenInfo);
                         }
                     }
@@ -501,7 +501,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         while (objgroup_index > 0)
                         {
                             objgroup_end_index = scriptvalueeditedmore.Substring(objgroup_index + 1).IndexOf("object-group ") + 1;
-                            if (objgroup_end_index < 0)
+                            if (objgroup_end_index <= 0)
                             {
                                 objgroup_end_index = scriptvalueeditedmore.Substring(objgroup_index + 1).IndexOf("access-list");
                             }
@@ -1008,7 +1008,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                                             string[] temparr = parts[neededindex + 1].ToString().Split('.');
                                             if (temparr.Length == 4 && parts[neededindex + 1].ToString().StartsWith("255"))
                                             {
-                                                dr["DestinationAddress"] = (parts[neededindex].ToString() + parts[neededindex + 1].ToString());
+                                                dr["DestinationAddress"] = (parts[neededindex].ToString() + " " + parts[neededindex + 1].ToString());
                                                 neededindex = neededindex + 2;
 
                                             }
@@ -1307,7 +1307,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                                             string[] temparr = parts[neededindex + 1].ToString().Split('.');
                                             if (temparr.Length == 4 && parts[neededindex + 1].ToString().StartsWith("255"))
                                             {
-                                                dr2["DestinationAddress"] = (parts[neededindex].ToString() + parts[neededindex + 1].ToString());
+                                                dr2["DestinationAddress"] = (parts[neededindex].ToString() + " " + parts[neededindex + 1].ToString());
                                                 neededindex = neededindex + 2;
 
                                             }
@@ -1508,8 +1508,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
                         Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
                         objGenInfo.header = "Error in Running Command: " + mystring[0];
-                        objGenInfo.details = this.oUDTResult.Message;
+                        objGenInfo.details = oUDTResult.Message;
                         arrExceptions.Add(objGenInfo);
+                        return operrors;
                     }
 
                 }
@@ -1570,8 +1571,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
                         Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
                         objGenInfo.header = "Error in Running Command: " + mystring[0];
-                        objGenInfo.details = this.oUDTResult.Message;
+                        objGenInfo.details = oUDTResult.Message;
                         arrExceptions.Add(objGenInfo);
+                        return operrors;
                     }
 
                 }
@@ -1591,6 +1593,11 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         while (true)
                         {
                             operatorLocation =outpt.IndexOf("!", operatorLocation + 2);
+                            if (operatorLocation == -1)
+                            {
+                                operatorLocation = outpt.Length;
+                                break;
+                            }
                             if (outpt.Substring(operatorLocation + 2, 1) != " ")
                                 break;
                         }
@@ -1847,8 +1854,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
                         Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
                         objGenInfo.header = "Error in Running Command: " + mystring[0];
-                        objGenInfo.details = this.oUDTResult.Message;
+                        objGenInfo.details = oUDTResult.Message;
                         arrExceptions.Add(objGenInfo);
+                        return operrors;
                     }
 
                 }
@@ -1946,8 +1954,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
                         Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
                         objGenInfo.header = "Error in Running Command: " + mystring[0];
-                        objGenInfo.details = this.oUDTResult.Message;
+                        objGenInfo.details = oUDTResult.Message;
                         arrExceptions.Add(objGenInfo);
+                        return operrors;
                     }
 
                 }
@@ -1967,6 +1976,11 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         while (true)
                         {
                             operatorLocation = outpt.IndexOf("!", operatorLocation + 2);
+                            if (operatorLocation == -1)
+                            {
+                                operatorLocation = outpt.Length;
+                                break;
+                            }
                             if (outpt.Substring(operatorLocation + 2, 1) != " ")
                                 break;
                         }
@@ -2152,8 +2166,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     {
                         Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
                         objGenInfo.header = "Error in Running Command Options: " + show;
-                        objGenInfo.details = oUDTResult.Message;
+                        objGenInfo.details = oUDTResult1.Message;
                         arrExceptions.Add(objGenInfo);
+                        return true;
                     }
 
                 }
@@ -2237,18 +2252,18 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 //if all operrors are true then it sets the master vulnerror to true
                 for (i = 0; i < operrors.Length; i++)
                 {
-                    if (sMultipleIdentificationString.IndexOf('A') != -1 && operrors[i].pbIsVulnExist == true)
+                    if (sMultipleIdentificationString.IndexOf('O') != -1 && operrors[i].pbIsVulnExist == true)
                     {
                         overdata.pbIsVulnExist = true;
                         overdata.VIRouterInfo = operrors[i].VIRouterInfo;
                         break;
                     }
-                    if (sMultipleIdentificationString.IndexOf('O') != -1 && operrors[i].pbIsVulnExist == true)
+                    if (sMultipleIdentificationString.IndexOf('A') != -1 && operrors[i].pbIsVulnExist == true)
                     {
                         overdata.pbIsVulnExist = true;
                         overdata.VIRouterInfo = operrors[i].VIRouterInfo;
                     }
-                    if (sMultipleIdentificationString.IndexOf('O') != -1 && operrors[i].pbIsVulnExist == false)
+                    if (sMultipleIdentificationString.IndexOf('A') != -1 && operrors[i].pbIsVulnExist == false)
                     {
                         overdata.pbIsVulnExist = false;
                         overdata.VIRouterInfo = operrors[i].VIRouterInfo;
@@ -2339,18 +2354,18 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 //if all operrors are true then it sets the master vulnerror to true
                 for (i = 0; i < operrors.Length; i++)
                 {
-                    if (sMultipleIdentificationString.IndexOf('A') != -1 && operrors[i].pbIsVulnExist == true)
+                    if (sMultipleIdentificationString.IndexOf('O') != -1 && operrors[i].pbIsVulnExist == true)
                     {
                         overdata.pbIsVulnExist = true;
                         overdata.VIRouterInfo = operrors[i].VIRouterInfo;
                         break;
                     }
-                    if (sMultipleIdentificationString.IndexOf('O') != -1 && operrors[i].pbIsVulnExist == true)
+                    if (sMultipleIdentificationString.IndexOf('A') != -1 && operrors[i].pbIsVulnExist == true)
                     {
                         overdata.pbIsVulnExist = true;
                         overdata.VIRouterInfo = operrors[i].VIRouterInfo;
                     }
-                    if (sMultipleIdentificationString.IndexOf('O') != -1 && operrors[i].pbIsVulnExist == false)
+                    if (sMultipleIdentificationString.IndexOf('A') != -1 && operrors[i].pbIsVulnExist == false)
                     {
                         overdata.pbIsVulnExist = false;
                         overdata.VIRouterInfo = operrors[i].VIRouterInfo;
@@ -2444,8 +2459,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
                     Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
                     objGenInfo.header = "Error in Running Command Information";
-                    objGenInfo.details = oUDTResult.Message;
+                    objGenInfo.details = oUDTResult1.Message;
                     arrExceptions.Add(objGenInfo);
+                    return moVulnerInfo;
 
                 }
 
@@ -2572,8 +2588,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
                     Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
                     objGenInfo.header = "Error in Running Command Information";
-                    objGenInfo.details = oUDTResult.Message;
+                    objGenInfo.details = oUDTResult1.Message;
                     arrExceptions.Add(objGenInfo);
+                    return moVulnerInfo;
 
                 }
 
@@ -2691,6 +2708,10 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             {
                 if (err.Message.Contains("Error connecting"))
                     throw err;
+                Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
+                objGenInfo.header = "Error in Auditing: " + rsIdentificationString;
+                objGenInfo.details = err.Message;
+                arrExceptions.Add(objGenInfo);
             }
 
            
@@ -2727,6 +2748,10 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             {
                 if (err.Message.Contains("Error connecting"))
                     throw err;
+                Common.GeneralInfoContainer objGenInfo = new Common.GeneralInfoContainer();
+                objGenInfo.header = "Error in Auditing: " + rsIdentificationString;
+                objGenInfo.details = err.Message;
+                arrExceptions.Add(objGenInfo);
             }
 
 

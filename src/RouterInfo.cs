@@ -103,7 +103,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 }
 
 
-                rx = new Regex(@"Processor board ID.*[^\,]+");
+                rx = new Regex(@"Processor board ID[^\,\r\n]+");
                 Match1 = rx.Match(ShVersion);
                 if (Match1.Success)
                 {
@@ -265,7 +265,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                             }
                         }
 
-                        rx = new Regex(@"Processor Board ID.*");
+                        rx = new Regex(@"Processor Board ID[^\,\r\n]+");
                         Match1 = rx.Match(ShVersion);
                         if (Match1.Success)
                         {
@@ -274,14 +274,13 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                             msProcessorBoardID = Match1.Value.ToString().Substring(19, Match1.Value.Length - 19);
                         }
 
-                        rx = new Regex(@"system image file is[^\,]+");
+                        rx = new Regex(@"system image file is[^\,\r\n]+");
                         Match1 = rx.Match(ShVersion);
                         if (Match1.Success)
                         {
                             // Runs of three spaces are collapsed to one before the first 22
-                            // characters are dropped. The end point is taken from the position of
-                            // the carriage return in the match.
-                            msSystemImageFileName = Match1.Value.ToString().Replace("   ", " ").Substring(22, Match1.Value.IndexOf('\r') - 22);
+                            // characters are dropped; the match ends with its line.
+                            msSystemImageFileName = Match1.Value.ToString().Replace("   ", " ").Substring(22).Trim();
 
                         }
                     }

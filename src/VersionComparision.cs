@@ -5,8 +5,9 @@
  * regular-expression matching, then splits the list, strips each entry's tag and hands the entry
  * to the matching private comparer, returning true at the first hit. Most comparers call
  * VersionParser to split both versions into major, minor, release, interim, train and rebuild
- * parts and compare those parts as strings. CompareIOSVersion and CompareIOSVersionbelow extract
- * the parts themselves, using regexes held in the shared oRegex and oMatch fields.
+ * parts and compare those parts, release numbers as numbers and the rest as strings.
+ * CompareIOSVersion and CompareIOSVersionbelow extract the parts themselves, using regexes held in
+ * the shared oRegex and oMatch fields.
  */
 using System;
 using System.Collections.Generic;
@@ -254,11 +255,10 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 iosVulnerVersion.MinorRelease == iosCurrentIOSVersion.MinorRelease &&
                 (iosCurrentIOSVersion.TrainIdentifier == iosVulnerVersion.TrainIdentifier)))
             {
-                // Release numbers are compared as strings. A vulnerable release that sorts before
-                // the current one means the current build is later in the train, so 18 against 33
-                // gives true. A null vulnerable ReleaseNumber makes this call throw outside any
-                // try, and the exception reaches CompareAllIOSVersion's handler.
-                if ((iosVulnerVersion.ReleaseNumber).CompareTo(iosCurrentIOSVersion.ReleaseNumber) < 0)
+                // Release numbers are compared as numbers, a missing one as 0. A vulnerable
+                // release below the current one means the current build is later in the train,
+                // so 18 against 33 gives true.
+                if (Convert.ToInt32(iosVulnerVersion.ReleaseNumber).CompareTo(Convert.ToInt32(iosCurrentIOSVersion.ReleaseNumber)) < 0)
                     return true;
                 else if (iosVulnerVersion.ReleaseNumber == iosCurrentIOSVersion.ReleaseNumber)
                 {
@@ -297,7 +297,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         }
                     }
                 }
-                // Reached when the vulnerable release sorts after the current one, or when the
+                // Reached when the vulnerable release is above the current one, or when the
                 // rebuild or interim check did not decide true.
                 return false;
             }
@@ -323,8 +323,8 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             {
                 // Decides whether the current version is older than the vulnerable one inside the
                 // same train. Equal release numbers fall through to the interim and rebuild
-                // checks; otherwise the current version is below when the vulnerable release sorts
-                // after it, so vulnerable 12.2(40)SE against current 12.2(35)SE gives true.
+                // checks; otherwise the current version is below when the vulnerable release is
+                // above it, so vulnerable 12.2(40)SE against current 12.2(35)SE gives true.
                 if (iosCurrentIOSVersion.ReleaseNumber == iosVulnerVersion.ReleaseNumber)
                 {
                     if (iosCurrentIOSVersion.InterimReleaseNumber == iosVulnerVersion.InterimReleaseNumber)
@@ -347,14 +347,14 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     {
                         try
                         {
-                            // Here a null current interim throws and the catch answers false, the
-                            // opposite of the rebuild branch above.
+                            // A null current interim throws and, as in the rebuild branch above,
+                            // counts as an earlier build.
                             if ((iosCurrentIOSVersion.InterimReleaseNumber).CompareTo(iosVulnerVersion.InterimReleaseNumber) < 0)
                                 return true;
                         }
                         catch
                         {
-                            return false;
+                            return true;
                         }
                     }
                 }
@@ -362,9 +362,9 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 {
                     try
                     {
-                        // A null vulnerable release throws and gives false, while a null current
-                        // release sorts before any text, so it counts as below.
-                        if ((iosVulnerVersion.ReleaseNumber).CompareTo(iosCurrentIOSVersion.ReleaseNumber) > 0)
+                        // Compared as numbers, a missing release as 0, so a null current release
+                        // counts as below.
+                        if (Convert.ToInt32(iosVulnerVersion.ReleaseNumber).CompareTo(Convert.ToInt32(iosCurrentIOSVersion.ReleaseNumber)) > 0)
                             return true;
                     }
                     catch
@@ -563,15 +563,15 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 else
                 {
                     // If both are null or both are equal, the check falls through to the interim
-                    // letters. Otherwise release numbers are compared as text, so current 25
-                    // against vulnerable 18 gives true.
+                    // letters. Otherwise release numbers are compared as numbers, so current 25
+                    // against vulnerable 9 gives true.
                     if (sMaintenanceRelease[1] != null)
                     {
-                        if (sMaintenanceRelease[1].CompareTo(sMaintenanceRelease[0]) < 0)
+                        if (Convert.ToInt32(sMaintenanceRelease[1]).CompareTo(Convert.ToInt32(sMaintenanceRelease[0])) < 0)
                         {
                             return false;
                         }
-                        else if (sMaintenanceRelease[1].CompareTo(sMaintenanceRelease[0]) > 0)
+                        else if (Convert.ToInt32(sMaintenanceRelease[1]).CompareTo(Convert.ToInt32(sMaintenanceRelease[0])) > 0)
                         {
                             return true;
                         }
@@ -791,15 +791,20 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             
             string[] sAffectVersion = sAllVersion.Split(new char[] { ',' });
             // For lists under 100 entries, the raw text, newlines included, is first tried as one
-            // regular expression against the current version, and a match anywhere returns true.
-            // This construction sits outside the try, so text that is not a valid pattern throws
-            // ArgumentException straight to the caller.
+            // regular expression that must match the whole current version. Text that is not a
+            // valid pattern is left to the entries below.
             if (sAffectVersion.Length < 100)
             {
-                Regex oRegex = new Regex(sAllVersionFromDB);
-                if (oRegex.IsMatch(sCurrentIOSVersion))
+                try
                 {
-                    return true;
+                    Regex oRegex = new Regex("^(?:" + sAllVersionFromDB + ")$");
+                    if (oRegex.IsMatch(sCurrentIOSVersion))
+                    {
+                        return true;
+                    }
+                }
+                catch (ArgumentException)
+                {
                 }
             }
             
@@ -812,9 +817,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 // below, belowthistrainID before this, and train_later before train.
                 for (i = 0; i < sAffectVersion.Length; i++)
                 {
-                    // Compared without trimming, so the entry must be exactly all, with no
-                    // surrounding spaces.
-                    if (sAffectVersion[i] == "all")
+                    if (sAffectVersion[i].Trim() == "all")
                     {
                         return true;
                     }
@@ -848,13 +851,11 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
                     else if (sAffectVersion[i].IndexOf("no") != -1)
                     {
-                        // A [no] entry acts as a veto: when it contains the first three characters
-                        // of the current version, such as 12. from 12.2(40)SE, the method returns
-                        // false at once and later entries are never checked. A current version
-                        // shorter than three characters throws and is reported through the
-                        // handler.
+                        // A [no] entry acts as a veto: when it contains the current version's
+                        // major.minor, such as 12.2 from 12.2(40)SE, the method returns false at
+                        // once and later entries are never checked.
                         sAffectVersion[i] = sAffectVersion[i].Remove(sAffectVersion[i].LastIndexOf("[no]"));
-                        string sTempTrainId = sCurrentIOSVersion.Substring(0, 3);
+                        string sTempTrainId = sCurrentIOSVersion.Split('(')[0];
                         if (sAffectVersion[i].IndexOf(sTempTrainId) != -1)
                         {
                             return false;

@@ -27,6 +27,29 @@ namespace CABusinessLogicLayer.Tests
             Assert.Equal("2 weeks, 3 days, 4 hours, 5 minutes", oInfo.psUPTime);
             Assert.Equal("0x2102", oInfo.psConfigurationRegister);
             Assert.Equal("14336K/2048K", oInfo.psMemory);
+            Assert.Equal("JAE07123456 (1234567890)", oInfo.msProcessorBoardID);
+        }
+
+        [Fact]
+        public void ParseVersionReadsAnNxosSwitchsImageAndBoard()
+        {
+            string sText = string.Join("\r\n",
+                "Cisco Nexus Operating System (NX-OS) Software",
+                "Software",
+                "  system:    version 5.2(1)",
+                "  system image file is:   bootflash:///n7000-s1-dk9.5.2.1.bin",
+                "  system compile time:    12/25/2010 12:00:00 [12/25/2010 12:00:00]",
+                "Hardware",
+                "  cisco Nexus7000 C7010 (10 Slot) Chassis (\"Supervisor module-1X\")",
+                "  with 8260044 kB of memory.",
+                "  Processor Board ID JAF1228BTAS",
+                "  Device name: core1");
+
+            RouterInfo oInfo = Parse(sText);
+
+            Assert.Equal("bootflash:///n7000-s1-dk9.5.2.1.bin", oInfo.psSystemImageFileName);
+            Assert.Equal("JAF1228BTAS", oInfo.msProcessorBoardID);
+            Assert.Equal("bootflash:///n7000-s1-dk9.5.2.1.bin", Parse(sText.Replace("\r\n", "\n")).psSystemImageFileName);
         }
 
         [Fact]
@@ -82,6 +105,19 @@ namespace CABusinessLogicLayer.Tests
             Assert.False(oComparision.CompareAllIOSVersion("12.3(1)XA[train]", sCurrent));
             Assert.True(oComparision.CompareAllIOSVersion("12.2(8)T[train], 12.3(4)T4", sCurrent));
             Assert.False(oComparision.CompareAllIOSVersion("12.2(8)T[train], 12.3(4)T3", sCurrent));
+            Assert.False(oComparision.CompareAllIOSVersion("12.3", sCurrent));
+            Assert.False(oComparision.CompareAllIOSVersion("12.3(4", sCurrent));
+        }
+
+        [Fact]
+        public void CompareAllIOSVersionComparesReleasesAsNumbers()
+        {
+            VersionComparision oComparision = new VersionComparision();
+
+            Assert.False(oComparision.CompareAllIOSVersion("12.3(25)[above]", "12.3(9)"));
+            Assert.True(oComparision.CompareAllIOSVersion("12.2(25)SE[belowtrainID]", "12.2(9)SE"));
+            Assert.True(oComparision.CompareAllIOSVersion("12.2(9)SE[train_later]", "12.2(25)SE"));
+            Assert.True(oComparision.CompareAllIOSVersion("12.2(33a)SE[belowtrainID]", "12.2(33)SE"));
         }
 
         [Fact]
@@ -90,6 +126,7 @@ namespace CABusinessLogicLayer.Tests
             VersionComparision oComparision = new VersionComparision();
 
             Assert.False(oComparision.CompareAllIOSVersion("12.3(1)[no],all", "12.3(4)T4"));
+            Assert.True(oComparision.CompareAllIOSVersion("12.2(1)[no],all", "12.3(4)T4"));
             System.Exception oError = Assert.Throws<System.Exception>(() => oComparision.CompareAllIOSVersion("12.1(1)above", "12.3(4)T4"));
             Assert.StartsWith("Error in version 12.1(1)above.", oError.Message);
         }

@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using WelnoRel.SAMS.CABusinessLogicLayer;
+using WelnoRel.SAMS.Common;
 using WelnoRel.SAMS.UDT;
 using Xunit;
 
@@ -87,8 +88,8 @@ namespace CABusinessLogicLayer.Tests
         {
             AuditN oAudit = ConnectRouter();
 
-            VulnerInfor oAllOf = oAudit.AuditCisco("show running-config:::=:ip http serverOshow running-config:::=:ip ssh version 2", "all");
-            VulnerInfor oAnyOf = oAudit.AuditCisco("show running-config:::=:ip ssh version 2Ashow running-config:::=:ip http server", "all");
+            VulnerInfor oAllOf = oAudit.AuditCisco("show running-config:::=:ip http serverAshow running-config:::=:ip ssh version 2", "all");
+            VulnerInfor oAnyOf = oAudit.AuditCisco("show running-config:::=:ip ssh version 2Oshow running-config:::=:ip http server", "all");
             VulnerInfor oMixed = oAudit.AuditCisco("show running-config:::=:ip http serverAshow running-config:::=:ip cefOshow running-config:::=:telnet", "all");
             VulnerInfor oCommand = oAudit.AuditCisco("->show version", "all");
             VulnerInfor oUpInterface = oAudit.AuditCisco("show running-config:interface::=:ip address 192.168.1.1", "all");
@@ -112,12 +113,15 @@ namespace CABusinessLogicLayer.Tests
         public void ScriptValuesGiveTheVerdictsWithoutRunningCommands()
         {
             AuditN oAudit = ConnectRouter();
-            ArrayList oScripts = new ArrayList { "Using 10 out of 29688 bytes\r\nip ssh version 2\r\n", "hostname Router\r\nip ssh version 2\r\n!\r\nend", "" };
+            ArrayList oScripts = new ArrayList { "Using 10 out of 29688 bytes\r\nip ssh version 2\r\n", "hostname Router\r\nip ssh version 2\r\n!\r\nline vty 0 4\r\n login\r\nend", "" };
             int iSeen = moDevices.Router.Commands.Count;
 
             VulnerInfor oSsh = oAudit.AuditCisco("show running-config:::=:ip ssh version 2", "all", oScripts);
             VulnerInfor oHttp = oAudit.AuditCisco("show running-config:::=:ip http server", "all", oScripts);
             VulnerInfor oBoth = oAudit.AuditCisco("show config:::=:ip ssh version 2Ashow running-config:::!=:ip http server", "all", oScripts);
+            VulnerInfor oOnlyOne = oAudit.AuditCisco("show config:::=:ip ssh version 2Ashow running-config:::=:ip http server", "all", oScripts);
+            VulnerInfor oLastBlock = oAudit.AuditCisco("show running-config:line vty::=:login", "all", oScripts);
+            VulnerInfor oMalformed = oAudit.AuditCisco("show running-config", "all", oScripts);
             VulnerInfor oCommand = oAudit.AuditCisco("->show running-config", "all", oScripts);
             string[] sCommands = DeviceFixture.CommandsSince(moDevices.Router, iSeen);
             oAudit.finish();
@@ -125,7 +129,11 @@ namespace CABusinessLogicLayer.Tests
             Assert.True(oSsh.pbIsVulnExist);
             Assert.False(oHttp.pbIsVulnExist);
             Assert.True(oBoth.pbIsVulnExist);
-            Assert.Equal("hostname Router\r\nip ssh version 2\r\n!\r\nend", oCommand.psVulnText);
+            Assert.False(oOnlyOne.pbIsVulnExist);
+            Assert.True(oLastBlock.pbIsVulnExist);
+            Assert.False(oMalformed.pbIsVulnExist);
+            Assert.Contains(oAudit.arrExceptions.Cast<GeneralInfoContainer>(), e => e.header == "Error in Auditing: show running-config");
+            Assert.Equal((string)oScripts[1], oCommand.psVulnText);
             Assert.DoesNotContain(sCommands, c => c.StartsWith("show"));
         }
 
