@@ -355,6 +355,8 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
         private void StartCheckTimer()
         {
+            if (CheckTimer != null)
+                CheckTimer.Dispose();
             CheckTimer = new Timer(new TimerCallback(CheckStates), null, 1000, 1000);
          }
 
@@ -614,7 +616,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             ClientHost = Host;
 
             // try to start first state
-            IPEndPoint RemoteEndPoint = new IPEndPoint(IPAddress.Parse(Host), Port);
+            IPEndPoint RemoteEndPoint = new IPEndPoint(Array.Find(Dns.GetHostAddresses(Host), a => a.AddressFamily == myEndpoint.AddressFamily), Port);
 
             myProcessContainer.threadStart = new ThreadStart(myProcessContainer.process.StartListener);
 
@@ -661,7 +663,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             ClientHost = Host;
 
             // try to start first state
-            IPEndPoint RemoteEndPoint = new IPEndPoint(IPAddress.Parse(Host), Port);
+            IPEndPoint RemoteEndPoint = new IPEndPoint(Array.Find(Dns.GetHostAddresses(Host), a => a.AddressFamily == myEndpoint.AddressFamily), Port);
 
             myProcessContainer.threadStart = new ThreadStart(myProcessContainer.process.StartListener);
 
@@ -769,7 +771,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     }
 
                     if (!isset)
-                        myEndpoint = new IPEndPoint(localMachineInfo.AddressList[0], ListenerPort);
+                        myEndpoint = new IPEndPoint(IPAddr, ListenerPort);
 
                 }
             }

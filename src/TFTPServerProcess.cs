@@ -94,7 +94,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             
 			IPHostEntry ipHost = Dns.GetHostEntry(Dns.GetHostName());
 
-			myEndpoint = new IPEndPoint(ipHost.AddressList[0],0);
+			myEndpoint = new IPEndPoint(srvaddr,0);
 
             for(int x = 0; x < ipHost.AddressList.Length; x++)
 			{
@@ -236,6 +236,8 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 			}catch(SocketException se)
 			{
 				Loop = false;
+				if(mySocket != null)
+					mySocket.Close();
 				if(se.SocketErrorCode == SocketError.AddressAlreadyInUse)
 				{
 					AddMsg("Unable to start listening on " + myEndpoint.Address.ToString()
@@ -339,7 +341,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
 				}catch(Exception nodee)
 				{
-					if(nodee.GetType().FullName == "System.Net.Sockets.SocketException" &&
+					if(nodee.GetType().FullName != "System.Net.Sockets.SocketException" ||
 						((SocketException)nodee).SocketErrorCode != SocketError.Interrupted)//not blocked
 					{
 						if(Loop)
@@ -389,7 +391,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 							for(int x = 0; x < ips.Length; x++)
 							{
 								IPAddress ip = (IPAddress) ips[x];
-								if(ip == RemoteIPEndPoint.Address )
+								if(ip.Equals(RemoteIPEndPoint.Address))
 									GoodClient = true;
 							}
 						}
@@ -766,7 +768,8 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				case 5:
 					lock(this.CurrStatesLock)
 					{
-						this.State.ErrorOccurred = true;
+						if(this.State != null)
+							this.State.ErrorOccurred = true;
 
 						//get the error string
 						ArrayList ErrorChars = new ArrayList(5);
@@ -783,7 +786,8 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 						}
 				
 						string ErrorString = System.Text.Encoding.ASCII.GetString((byte[])ErrorChars.ToArray(typeof(byte)));
-						this.State.ErrorMsg = "Received TFTP error message \"" + ErrorString + "\" from " + RemoteEndPointString;
+						if(this.State != null)
+							this.State.ErrorMsg = "Received TFTP error message \"" + ErrorString + "\" from " + RemoteEndPointString;
 						this.AddMsg("Received TFTP error message \"" + ErrorString + "\" from " + RemoteEndPointString);
 						this.StopListener();
 						if(StateFnd)
@@ -1177,6 +1181,11 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 						Send(RemoteEndPoint,(byte[])OptionPacket.ToArray(typeof(byte)));
 						this.sentOACK = true;
 					}
+					else
+					{
+						//no option accepted: the transfer goes on without options
+						AckOptions = true;
+					}
 				}
 				catch(Exception nodee)
 				{
@@ -1203,7 +1212,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 		{
 			ClientMode = true;
 			ClientHost = Host;
-			IPEndPoint ep = new IPEndPoint(IPAddress.Parse(Host),Port);
+			IPEndPoint ep = new IPEndPoint(Array.Find(Dns.GetHostAddresses(Host), a => a.AddressFamily == myEndpoint.AddressFamily),Port);
 
 			ArrayList RRQ = new ArrayList(20);
 			RRQ.Add(Convert.ToByte(0));
@@ -1289,7 +1298,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				ClientMode = true;
 				this.PutClientMode = true;
 				ClientHost = Host;
-				IPEndPoint ep = new IPEndPoint(IPAddress.Parse(Host),Port);
+				IPEndPoint ep = new IPEndPoint(Array.Find(Dns.GetHostAddresses(Host), a => a.AddressFamily == myEndpoint.AddressFamily),Port);
 
 
 				ArrayList WRQ = new ArrayList(20);

@@ -186,6 +186,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				if(this.BR.BaseStream.Position == this.FileLength)
 				{
 					// send 0 bytes, last ack
+					LastBytes = ReadBytes;
 					SentRecvLastBlock = true;
 					Close();
 				}
@@ -196,6 +197,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 					ReadBytes = BR.ReadBytes(ReadMax);
 					// update tracking class
 					TransferState.BytesTransfered += ReadMax;                    
+					LastBytes = ReadBytes;
 					SentRecvLastBlock = true;					
 					Close();
 				}

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using WelnoRel.SAMS.CABusinessLogicLayer;
 using Xunit;
@@ -51,12 +52,12 @@ namespace CABusinessLogicLayer.Tests
         }
 
         /// <summary>A get as the first transfer of a fresh client; the file it wrote, once the transfer closed.</summary>
-        private byte[] Get(int iPort, string sName, bool bFilesize, int iBlockSize)
+        private byte[] Get(int iPort, string sName, bool bFilesize, int iBlockSize, string sHost = "127.0.0.1")
         {
             string sLocal = Path.Combine(msClientFolder, sName);
             File.Delete(sLocal);
             TFTPServerProcess oProcess = null;
-            Client(p => oProcess = p).GetFile("127.0.0.1", iPort, sName, bFilesize, 1, iBlockSize);
+            Client(p => oProcess = p).GetFile(sHost, iPort, sName, bFilesize, 1, iBlockSize);
             Assert.True(SpinWait.SpinUntil(() => oProcess.CurrState.TransferState.Closed, 10000));
             return File.ReadAllBytes(sLocal);
         }
@@ -84,6 +85,7 @@ namespace CABusinessLogicLayer.Tests
 
             for (int i = 0; i < 20; i++)
                 Assert.Equal(bContent, Get(iPort, "router.cfg", false, 512));
+            Assert.Equal(bContent, Get(iPort, "router.cfg", false, 512, "localhost"));
             oServer.StopListener();
         }
 
@@ -127,6 +129,28 @@ namespace CABusinessLogicLayer.Tests
             TFTPServer oServer = StartServer(iPort, "Read and Write", "");
 
             Assert.Equal(bContent, Put(iPort, "backup.cfg", bContent, false, 512));
+            Assert.Equal(bContent, Put(iPort, "sized.cfg", bContent, true, 512));
+            oServer.StopListener();
+        }
+
+        [Fact]
+        public void AnErrorFromAPeerWithoutATransferLeavesTheServerServing()
+        {
+            File.WriteAllText(Path.Combine(msServerFolder, "router.cfg"), "hostname Router");
+            int iPort = FreeUdpPort();
+            TFTPServer oServer = StartServer(iPort, "Read Only", "");
+            using (UdpClient oPeer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                oPeer.Client.ReceiveTimeout = 5000;
+                byte[] bWrq = { 0, 2, (byte)'x', 0, (byte)'o', (byte)'c', (byte)'t', (byte)'e', (byte)'t', 0 };
+                oPeer.Send(bWrq, bWrq.Length, new IPEndPoint(IPAddress.Loopback, iPort));
+                IPEndPoint oProcess = null;
+                Assert.Equal(5, oPeer.Receive(ref oProcess)[1]);
+                oPeer.Send(new byte[] { 0, 5, 0, 0, 0 }, 5, oProcess);
+            }
+            Thread.Sleep(500);
+
+            Assert.Equal(Encoding.ASCII.GetBytes("hostname Router"), Get(iPort, "router.cfg", false, 512));
             oServer.StopListener();
         }
 
