@@ -11,6 +11,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
     /// <summary>
     /// Base class for all DNS records types.
     /// </summary>
+    [Serializable]
     public abstract class DnsRecordBase
     {
         /// <summary>

@@ -66,6 +66,13 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             {
                 return oExp.ToString();
             }
+            finally
+            {
+                if (tcpWhois != null)
+                {
+                    tcpWhois.Close();
+                }
+            }
         }
 
     }

@@ -14,22 +14,26 @@ namespace CABusinessLogicLayer.Tests
         {
             TcpListener oListener = new TcpListener(IPAddress.Loopback, 43);
             oListener.Start();
-            Task oServer = Task.Run(() =>
+            Task<int> oServer = Task.Run(() =>
             {
                 using (TcpClient oClient = oListener.AcceptTcpClient())
-                using (StreamReader oReader = new StreamReader(oClient.GetStream()))
-                using (StreamWriter oWriter = new StreamWriter(oClient.GetStream()))
                 {
+                    StreamReader oReader = new StreamReader(oClient.GetStream());
+                    StreamWriter oWriter = new StreamWriter(oClient.GetStream());
                     string sDomain = oReader.ReadLine();
                     oWriter.Write("Domain Name: " + sDomain.ToUpperInvariant() + "\nRegistrar: Example Registrar\n\nStatus: active\n");
+                    oWriter.Flush();
+                    oClient.Client.Shutdown(SocketShutdown.Send);
+                    oClient.Client.ReceiveTimeout = 5000;
+                    return oClient.Client.Receive(new byte[1]);
                 }
             });
 
             string sReply = new Whois().WhoisServer("127.0.0.1", "example.com");
-            oServer.Wait();
             oListener.Stop();
 
             Assert.Equal("Domain Name: EXAMPLE.COM\r\nRegistrar: Example Registrar\r\n\r\nStatus: active\r\n", sReply);
+            Assert.Equal(0, oServer.Result);
             Assert.Equal("Could not open a connection to the Who-Is server.", new Whois().WhoisServer("127.0.0.1", "example.com"));
         }
     }
