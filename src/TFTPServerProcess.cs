@@ -92,19 +92,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 		{
 			Random rnd = new Random();
             
-			IPHostEntry ipHost = Dns.GetHostEntry(Dns.GetHostName());
-
 			myEndpoint = new IPEndPoint(srvaddr,0);
-
-            for(int x = 0; x < ipHost.AddressList.Length; x++)
-			{
-				if( ((IPAddress)(ipHost.AddressList[x])).Equals(srvaddr))
-				{
-					myEndpoint = new IPEndPoint((IPAddress)ipHost.AddressList[x],0);
-
-					x = ipHost.AddressList.Length;//exit Loop
-				}
-			}
 				
                 
 			FullPath = FilePath;

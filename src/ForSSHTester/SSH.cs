@@ -118,9 +118,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer.ForSSHTester
                 catch(Exception ex)
                 {
                     this.s.Disconnect(false);
-                    this.s.Close();
-                    this.manual.Set();
-                    return false;
+                    throw;
                 }
                 this.manual.Set();
                 return true;

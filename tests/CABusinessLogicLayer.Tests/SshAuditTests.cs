@@ -79,7 +79,8 @@ namespace CABusinessLogicLayer.Tests
             oAudit.finish();
         }
 
-        private SSH NewSsh()
+        [Fact]
+        public void SshCommandsEndWhenTheOutputOrTheSessionEnds()
         {
             SSH oSsh = new SSH();
             oSsh.IP = "127.0.0.1";
@@ -90,13 +91,6 @@ namespace CABusinessLogicLayer.Tests
             oSsh.psEnablePasswd = DeviceFixture.Enable;
             Assert.True(oSsh.Connect());
             Assert.Equal(2000, oSsh.AuthenticateOnRouter().RetVal);
-            return oSsh;
-        }
-
-        [Fact]
-        public void SshCommandsEndWhenTheOutputOrTheSessionEnds()
-        {
-            SSH oSsh = NewSsh();
             UDTResult oCopy = oSsh.RunCommandCopy("show version");
             Assert.Equal(101, oCopy.RetVal);
             Assert.Contains("Version 12.3(4)T4", oCopy.Message);
