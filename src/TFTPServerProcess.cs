@@ -264,21 +264,21 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 					{
 						if(DateTime.Now.Ticks - State.Timestamp > 0)
 						{																								
-							if( ((DateTime.Now.Ticks - State.Timestamp) / 10000000) > State.TimeoutSeconds)
+							if( ((DateTime.Now.Ticks - State.Timestamp) / TimeSpan.TicksPerSecond) > State.TimeoutSeconds)
 							{
 								AddMsg("Timeout for " + State.TransferType + " request of file " + State.Filename + 
 									" connection " + State.RemoteIPAddress.ToString() + ":" + State.RemotePortNumber.ToString());
-								AddMsg("Timeout was " + ((DateTime.Now.Ticks - State.Timestamp) / 10000000).ToString() + " seconds");
+								AddMsg("Timeout was " + ((DateTime.Now.Ticks - State.Timestamp) / TimeSpan.TicksPerSecond).ToString() + " seconds");
 								State.ErrorOccurred = true;
 								State.ErrorMsg = "Timeout occured for " + State.TransferType + " request of file " + State.Filename + 
 									" from " + State.RemoteIPAddress.ToString();
 								State.Close();
 							}
-							else if(((DateTime.Now.Ticks - State.Timestamp) / 10000000) > State.TimeoutSeconds && State.OriginalOpcode == 2)
+							else if(((DateTime.Now.Ticks - State.Timestamp) / TimeSpan.TicksPerSecond) > State.TimeoutSeconds && State.OriginalOpcode == (int)TFTPOpcodes.WRQ)
 							{
 								AddMsg("Resending ACK to " + State.RemoteIPAddress.ToString() + ":" + State.RemotePortNumber.ToString());
 								IPEndPoint RemoteEndPoint = new IPEndPoint(IPAddress.Parse(this.State.RemoteIPAddress),this.State.RemotePortNumber);
-								Send(RemoteEndPoint, new byte[]{0,4,this.State.BlockIDByte1,this.State.BlockIDByte2});
+								Send(RemoteEndPoint, new byte[]{0,(byte)TFTPOpcodes.ACK,this.State.BlockIDByte1,this.State.BlockIDByte2});
 							}
 						}//end if(DateTime.Now.Ticks - State.Timestamp > 0)
 					}
@@ -378,7 +378,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
 							for(int x = 0; x < ips.Length; x++)
 							{
-								IPAddress ip = (IPAddress) ips[x];
+								IPAddress ip = ips[x];
 								if(ip.Equals(RemoteIPEndPoint.Address))
 									GoodClient = true;
 							}
@@ -408,7 +408,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 			switch(Opcode)
 			{
 				#region RRQ
-				case 1:																			//RRQ
+				case (int)TFTPOpcodes.RRQ:
 					if(this.AllowRRQ && NumBytesReceived <= 516)
 					{
 						lock(this.CurrStatesLock)
@@ -447,7 +447,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
 										byte[] Payload = new byte[DataChunk.Length + 4];
 										DataChunk.CopyTo(Payload,4);
-										Payload[1] = 3;
+										Payload[1] = (byte)TFTPOpcodes.DATA;
 										Payload[3] = 1;
 
 										AddMsg(this.ident.ToString() + ": Sending first data to " + RemoteEndPointString);
@@ -510,7 +510,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				#endregion
 
 				#region WRQ
-				case 2:																			//WRQ
+				case (int)TFTPOpcodes.WRQ:
 																								//If we support WRQ
 					if(this.AllowWRQ && NumBytesReceived <= 516)
 					{
@@ -543,7 +543,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 									{
 										this.AddMsg(this.ident.ToString() + ": Sending ACK for WRQ to " + RemoteEndPointString);
 										//OACK Not Sent send ACK 0
-										Send(RemoteEndPoint,new byte[]{0,4,0,0});
+										Send(RemoteEndPoint,new byte[]{0,(byte)TFTPOpcodes.ACK,0,0});
 
 									}//else we are waiting for the ack to come
 								}
@@ -579,7 +579,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				#endregion
 
 				#region DATA
-				case 3:
+				case (int)TFTPOpcodes.DATA:
 					AddMsg(this.ident.ToString() + ": Processing DATA for block " + ReceivedBytes[3].ToString() + " from " + RemoteEndPointString);
 					//data
 					//if found opcode and remoteip,remoteport,localip,localport combo
@@ -619,14 +619,14 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
 								//send ack data
 								AddMsg(this.ident.ToString() + ": Sending ACK for DATA to " + RemoteEndPointString);
-								Send(RemoteEndPoint,new byte[]{(byte)0,(byte)4,(byte)ReceivedBytes[2],(byte)ReceivedBytes[3]});
+								Send(RemoteEndPoint,new byte[]{0,(byte)TFTPOpcodes.ACK,ReceivedBytes[2],ReceivedBytes[3]});
 								
 								lock(this.CurrStatesLock)
 								{
 									if(NumBytesReceived - 4 < this.State.BlockSize)
 									{
 										//rough kbps
-										long Length = (this.State.StopTransferTicks - this.State.StartTransferTicks) / (long)10000000;
+										long Length = (this.State.StopTransferTicks - this.State.StartTransferTicks) / TimeSpan.TicksPerSecond;
 										long Speed;
 
 										if(Length > 0)
@@ -687,7 +687,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				#endregion
 
 				#region ACK
-				case 4:
+				case (int)TFTPOpcodes.ACK:
 					//acknowledge
 					AddMsg("Processing ACK for block " + ReceivedBytes[3].ToString() + " from " + RemoteEndPointString);
 					if(StateFnd)
@@ -697,7 +697,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 							if(this.State.SentRecvLastBlock)
 							{
 								//rough kbps
-								long Length = (this.State.StopTransferTicks - this.State.StartTransferTicks) / (long)10000000;
+								long Length = (this.State.StopTransferTicks - this.State.StartTransferTicks) / TimeSpan.TicksPerSecond;
 								long Speed;
 
 								if(Length > 0)
@@ -753,7 +753,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				#endregion
 
 				#region ERROR OUT
-				case 5:
+				case (int)TFTPOpcodes.ERROR:
 					lock(this.CurrStatesLock)
 					{
 						if(this.State != null)
@@ -787,7 +787,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				#endregion
 
 				#region Options Acknowledge OACK
-				case 6:
+				case (int)TFTPOpcodes.OACK:
 				{
 					string[] FoundOptions = this.FindOptions(ReceivedBytes,NumBytesReceived);
 					//if we are accepting options and there is an option
@@ -847,7 +847,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 					else if(this.ClientMode)
 					{
 						//client did a get request, ACK block 0 to start the transfer
-						Send(RemoteEndPoint,new byte[]{0,4,0,0});
+						Send(RemoteEndPoint,new byte[]{0,(byte)TFTPOpcodes.ACK,0,0});
 					}
 				}
 
@@ -880,7 +880,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				byte[] PayloadNext = this.State.GetData(ReceivedBytes[2],ReceivedBytes[3]);
 				byte[] Payload = new byte[PayloadNext.Length + 4];
 				PayloadNext.CopyTo(Payload,4);
-				Payload[1] = 3;
+				Payload[1] = (byte)TFTPOpcodes.DATA;
 				Payload[2] = this.State.BlockIDByte1;
 				Payload[3] = this.State.BlockIDByte2;
 				
@@ -1047,7 +1047,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				try
 				{
 					OptionPacket.Add(Convert.ToByte(0));
-					OptionPacket.Add(Convert.ToByte(6));
+					OptionPacket.Add((byte)TFTPOpcodes.OACK);
 			
 					//process input TFTP options		
 					for(int i = 2; i < FoundOptions.Length; i++)//2 skips opcode
@@ -1204,7 +1204,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
 			ArrayList RRQ = new ArrayList(20);
 			RRQ.Add(Convert.ToByte(0));
-			RRQ.Add(Convert.ToByte(1));
+			RRQ.Add((byte)TFTPOpcodes.RRQ);
 
 			byte [] FilenameArr = System.Text.Encoding.ASCII.GetBytes(Filename);
 
@@ -1263,7 +1263,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				RRQ.Add( Convert.ToByte(0));
 			}
 
-			State = CreateNewState(ep,2,Filename,"octet",TransferSize);
+			State = CreateNewState(ep,(int)TFTPOpcodes.WRQ,Filename,"octet",TransferSize);
 			AddMsg("Sending get request for file " + Filename + " to " + Host + ":" + Port.ToString());
 			Send(ep,(byte[])RRQ.ToArray(typeof(byte)));
 		}
@@ -1291,7 +1291,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
 				ArrayList WRQ = new ArrayList(20);
 				WRQ.Add(Convert.ToByte(0));
-				WRQ.Add(Convert.ToByte(2));
+				WRQ.Add((byte)TFTPOpcodes.WRQ);
 
 				byte [] FilenameArr = System.Text.Encoding.ASCII.GetBytes(RealFilename);
 
@@ -1351,7 +1351,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 				}
 
 				fInfo = null;
-				State = CreateNewState(ep,1,RealFilename,"octet",TransferSize);
+				State = CreateNewState(ep,(int)TFTPOpcodes.RRQ,RealFilename,"octet",TransferSize);
 				AddMsg("Sending put request for file " + RealFilename + " to " + Host);
 				Send(ep,(byte[])WRQ.ToArray(typeof(byte)));
 			}

@@ -293,15 +293,15 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
 				switch(this.OriginalOpcode)
 				{
-					case 1:	q = "read";
+					case (int)TFTPOpcodes.RRQ:	q = "read";
 						break;
-					case 2: q = "write";
+					case (int)TFTPOpcodes.WRQ: q = "write";
 						break;
-					case 3: q = "data";
+					case (int)TFTPOpcodes.DATA: q = "data";
 						break;
-					case 4: q = "ACK";
+					case (int)TFTPOpcodes.ACK: q = "ACK";
 						break;
-					case 5: q = "error";
+					case (int)TFTPOpcodes.ERROR: q = "error";
 						break;
 				}
 				return q;
