@@ -522,8 +522,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 
                             if (netobj_txt_index > 0)
                             {
-                                string[] temp11111 = objgroup_netobj_txt.Substring(0, netobj_txt_index).Trim().Split(' ');
-                                grpname = temp11111;
+                                grpname = objgroup_netobj_txt.Substring(0, netobj_txt_index).Trim().Split(' ');
                                 objgrpname = grpname[2].ToString();
                             }
                             else

@@ -83,20 +83,20 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
         private void Ssh_DataReceivedEvent(System.Object Sender, WeOnlyDo.Client.SSH.DataReceivedArgs Args)
         {
             dataReceived = false;
-            byte[] recievedddata = _conn.ReceiveData();
+            byte[] receiveddata = _conn.ReceiveData();
             // Sized at twice the input because an escape sequence can emit a two-byte line break;
             // j counts the bytes actually written.
-            byte[] tempdata = new byte[recievedddata.Length * 2];
+            byte[] tempdata = new byte[receiveddata.Length * 2];
             int index = 0;
             int j = 0;
-            while (index < recievedddata.Length)
+            while (index < receiveddata.Length)
             {
                 // An escape byte (27) starts a skip over bytes up to and including the first ASCII
                 // letter. When that letter is 109, a CR LF pair (13, 10) is emitted.
-                if (recievedddata[index] == 27)
+                if (receiveddata[index] == 27)
                 {
-                    while (index < recievedddata.Length && !((recievedddata[index] > 64 && recievedddata[index] < 91) || (recievedddata[index] > 96 && recievedddata[index] < 123))) { index++; }
-                    if (index < recievedddata.Length && recievedddata[index] == 109)
+                    while (index < receiveddata.Length && !((receiveddata[index] > 64 && receiveddata[index] < 91) || (receiveddata[index] > 96 && receiveddata[index] < 123))) { index++; }
+                    if (index < receiveddata.Length && receiveddata[index] == 109)
                     {
                         tempdata[j] = 13;
                         j++;
@@ -105,10 +105,10 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     }
                     index++;
                 }
-                else if (recievedddata[index] == 8 || recievedddata[index] == 0) { index++; }
+                else if (receiveddata[index] == 8 || receiveddata[index] == 0) { index++; }
                 else
                 {
-                    tempdata[j] = recievedddata[index];
+                    tempdata[j] = receiveddata[index];
                     index++;
                     j++;
                 }

@@ -34,11 +34,11 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 		{
 			set
 			{
-				m1message = value;
+				momessage = value;
 			}
 			get
 			{
-				return m1message;
+				return momessage;
 			}
 		}
 
@@ -84,7 +84,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
 		// 7         No such user.
 		// 8         Transfer terminated due to option negitiation.
 
-		private message m1message;
+		private message momessage;
         private string LoggingMethodOptions = Assembly.GetExecutingAssembly().GetName().Name;
 
         // all client states are added to this list CurrStates
@@ -312,7 +312,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 CurrStates.Clear();
             }
 
-            m1message.Invoke("Stopped Listening");
+            momessage.Invoke("Stopped Listening");
         }
 
         public void StartListener()
@@ -332,7 +332,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 IPServer = myEndpoint.Address.ToString();
 
                 AddMsg("Starting to Listen");
-                m1message.Invoke("Listening for requests on IP address " + myEndpoint.Address.ToString() + " port " + myEndpoint.Port.ToString());
+                momessage.Invoke("Listening for requests on IP address " + myEndpoint.Address.ToString() + " port " + myEndpoint.Port.ToString());
                 StartReceive();
                 
             }
@@ -341,7 +341,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                 Loop = false;
 
                 if (exc.SocketErrorCode == SocketError.AddressAlreadyInUse)
-                    m1message.Invoke("Unable to start listening on " + myEndpoint.Address.ToString() + " port " + myEndpoint.Port.ToString() + ". There maybe another service listening on that port.");
+                    momessage.Invoke("Unable to start listening on " + myEndpoint.Address.ToString() + " port " + myEndpoint.Port.ToString() + ". There maybe another service listening on that port.");
                 else
                 {
                     AddMsg("Handled StartListener socket exception: " + exc.Message);
@@ -510,7 +510,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                         }
                         else
                         {
-                            m1message.Invoke("Blocking TFTP request from " + myEndpoint.Address.ToString());
+                            momessage.Invoke("Blocking TFTP request from " + myEndpoint.Address.ToString());
                         }
                     }
                 }
@@ -582,7 +582,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
             }
             catch (Exception exc)
             {
-                m1message.Invoke("A problem occurred while trying to send a packet to " + RemoteEndPoint.Address.ToString() + ":" + RemoteEndPoint.Port.ToString());
+                momessage.Invoke("A problem occurred while trying to send a packet to " + RemoteEndPoint.Address.ToString() + ":" + RemoteEndPoint.Port.ToString());
 
                 AddMsg("Handled exception in send : " + exc.Message);
                 AddMsg("Handled RRQ file exception: " + exc.StackTrace);
