@@ -127,7 +127,7 @@ namespace WelnoRel.SAMS.CABusinessLogicLayer
                     return Result(udtResult, 2000, "Authenticated", true);
                 }
                 r = true;
-                RunCommand("enable\r\n");
+                RunCommand("enable");
                 udtResult = AuthenticateOnRouter();
             }
             else if (msRecieveData.EndsWith(msSetUserNameResponse))
